@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class SceneLoaderCanvas : MonoBehaviour
+{
+    public RectTransform Mask;
+    public RectTransform Slider;
+
+    /// <summary>
+    /// Mask width is progress times twice the slider width: 0.5 gives the full slider width.
+    /// </summary>
+    public void SetProgress(float progress) {
+        Mask.sizeDelta = new Vector2(progress * Slider.sizeDelta.x * 2f, Slider.sizeDelta.y);
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class SteamTest : MonoBehaviour
+{
+    // Start is called before the first frame update
+    void Start()
+    {
+        // Calling Steam before the manager has initialized would fail, so the name is only read
+        // after a successful start.
+        if (SteamManager.Initialized) {
+            string name = Steamworks.SteamFriends.GetPersonaName();
+            Debug.Log(name);
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class TitanMission3 : BaseMission
+{
+    /// <summary>
+    /// Only shared setup from Init; no extra success rule here.
+    /// </summary>
+    private void Start()
+    {
+        Init();
+    }
+}
