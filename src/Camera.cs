@@ -52,7 +52,7 @@ public class camera : MonoBehaviour
 
         // Both branches ease targetDist toward the mode's own distance, so switching modes zooms
         // smoothly instead of jumping.
-        if (gameHandler.Mode == GameHandler.GameModes.Driving && gameHandler.CurrentRover != null)
+        if (gameHandler.Mode == GameHandler.GameMode.Driving && gameHandler.CurrentRover != null)
         {
             // Driving mode
             targetDist = Mathf.Lerp(targetDist, drivingDist, Time.deltaTime * 5);
@@ -158,7 +158,7 @@ public class camera : MonoBehaviour
         bool keyMove = false;
         // Keys work only in the Build menu; the else-if chain honours one key per frame, with A
         // first.
-        if (GameHandler.Instance.menuHandler != null && GameHandler.Instance.menuHandler.Mode == MenuHandler.MenuModes.Build)
+        if (GameHandler.Instance.menuHandler != null && GameHandler.Instance.menuHandler.Mode == MenuHandler.MenuMode.Build)
         {
 			Vector3 temp_forward = transform.forward;
             temp_forward.y = 0;

@@ -46,7 +46,7 @@ public class CentralUnit : BasePart
 
 
         sw.Stop();
-        Debug.Log("connected CU. Elapsed: " + sw.ElapsedMilliseconds);
+        UnityEngine.Debug.Log("connected CU. Elapsed: " + sw.ElapsedMilliseconds);
 
         // The callback gets the same list that was stamped, which does not include this unit
         // itself.

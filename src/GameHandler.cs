@@ -162,8 +162,8 @@ public abstract class GameHandler : MonoBehaviour
     {
         if (Input.GetMouseButtonUp(0) && Mode == GameMode.Driving)
         {
-            Vector3 angle;
-            var car = ObjectFinder.GetObject<CentralUnit>(Input.mousePosition, out angle);
+            Vector3 angle = Vector3.zero;
+            var car = ObjectFinder.GetObject<CentralUnit>(Input.mousePosition, ref angle);
             if (car != null)
             {
                 car.ConnectParts();

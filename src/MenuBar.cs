@@ -7,7 +7,7 @@ public class MenuBar : MonoBehaviour {
 		// showing, and only from the dashboard or when no other menu is open.
 		if(Input.GetKeyDown(KeyCode.Escape) && GameHandler.Instance is CareerBuilding && !(GameHandler.Instance as CareerBuilding).Mission.gameMenu.isActiveAndEnabled)
         {
-            if(GameHandler.Instance.menuHandler.Mode == MenuHandler.MenuMode.Dashboard || GameHandler.Instance.menuHandler.Mode == MenuHandler.MenuMode.None)
+            if(GameHandler.Instance.menuHandler.Mode == MenuHandler.MenuMode.Build || GameHandler.Instance.menuHandler.Mode == MenuHandler.MenuMode.None)
                 OpenMenu();
         }
 	}

@@ -84,7 +84,7 @@ public class Rotor : BaseRotaryPart
                 Actions = actions.Select(a => (int) a).ToArray(),
                 Speed = Speed,
                 rodJoints = GetComponents<FixedJoint>()
-                    .Select(j => new SerializableFixedJoint(OwnId, j.connectedBody.gameObject.GetComponent<BasePart>().OwnId)).ToArray()
+                    .Select(j => new SerializableFixedJoint(OwnId, j.connectedBody.gameObject.GetComponent<BasePart>().OwnId, j.breakForce, j.breakTorque)).ToArray()
             };
         }
 
