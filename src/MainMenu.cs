@@ -25,13 +25,13 @@ public class MainMenu : MonoBehaviour {
     public void OpenSandbox()
     {
         menuHandler.SetTrigger("Start");
-        // Clearing the mission marks the session as sandbox before the scene loads.
-        UserSession.Instance.Career.CurrentMission = null;
         SceneManager.LoadSceneAsync("sandbox");
         // A single shared player is used for the sandbox. If creating it returns false, the
         // existing one is selected instead.
         if(!UserSession.Instance.CreatePlayer("rover_builder_player_sandbox"))
             UserSession.Instance.SelectPlayer("rover_builder_player_sandbox");
+        // Clearing the mission marks the session as sandbox before the scene loads.
+        UserSession.Instance.Career.CurrentMission = null;
     }
 
     public void Quit()

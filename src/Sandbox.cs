@@ -15,7 +15,6 @@ public class Sandbox : GameHandler
 	// Use this for initialization
 	void Start () {
         Init();
-        StartCoroutine(LoadRoverAsync());
         var audiosrc = GameObject.Find("MenuMusic");
         if(audiosrc != null)
         {

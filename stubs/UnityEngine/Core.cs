@@ -105,6 +105,11 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
         {
+            if (type == typeof(RectTransform))
+            {
+                if (!(transform is RectTransform)) Cloner.ReplaceTransform(this, new RectTransform());
+                return transform;
+            }
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             components.Add(c);

@@ -165,10 +165,7 @@ namespace UnityEngine
             foreach (JObject entry in json["components"] ?? new JArray())
             {
                 var type = FindType((string)entry["type"]);
-                Component c;
-                if (type == typeof(RectTransform)) Cloner.ReplaceTransform(go, (RectTransform)(c = new RectTransform()));
-                else c = go.AddComponent(type);
-                members.Add((c, entry));
+                members.Add((go.AddComponent(type), entry));
             }
             if (parent != null) go.transform.SetParent(parent, false);
             go.transform.localPosition = Vector(json["position"], Vector3.zero);
