@@ -64,12 +64,12 @@ public static class CareerStorageModel
             }
         }
 
-        // Reached when no list exists, or it is empty or "{}". This writes a one-name list and
-        // adds no tutorial rover.
-        var playerTmpArray = new string[] {name};
+        // Reached when no list exists, or it is empty or "{}". This writes an empty list, then
+        // adds the name as above, with its tutorial rover.
+        var playerTmpArray = new string[0];
         PlayerPrefs.SetString(_playersKey, JsonUtility.ToJson(new SerializablePlayers(playerTmpArray)));
 
-        return true;
+        return CreatePlayer(name);
     }
 
     /// <summary>
