@@ -88,7 +88,7 @@ public class RoverGalleryMenu : MonoBehaviour {
             // item.
             item.OnRemove += ItemScript_OnRemove;
             item.RoverName = name;
-            RawImage image = newItem.GetComponentInChildren<RawImage>();
+            RawImage image = newItem.GetComponentInChildren<RawImage>(true);
             image.texture = LoadRoverImage(name);
         }
         GridLayout.transform.Find("SaveNew").SetAsLastSibling();
