@@ -93,6 +93,8 @@ public class CareerBuilding : GameHandler
         yield return null;
         Time.timeScale = 1;
         LoaderCanvas.gameObject.SetActive(false);
+        // The loader stays hidden when the garage world is shown again.
+        garageList.Remove(LoaderCanvas.gameObject);
         menuHandler.gameObject.SetActive(true);
     }
 
