@@ -169,6 +169,7 @@ public class MenuHandler : MonoBehaviour
     public void ClearAll()
     {
         builder.Builder.RemoveRoversNearBy(new BasePart[] { game.CurrentRover });
+        builder.SaveAndAddRoverToHistory();
     }
 
     public void AddBearing()

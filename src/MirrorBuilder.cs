@@ -167,24 +167,23 @@ public class MirrorBuilder : MonoBehaviour
 			{
 				Vector3 nearestPos = mirroredPos;
 				Beam nearestBeam = ObjectFinder.GetNearestBeam(mirroredPos, ref nearestPos);
-				// The same 0.125 limit as the start: with no beam near the mirrored end, Error
-				// removes the copy.
+				// The same 0.125 limit as the start: with no beam near the mirrored end, the copy
+				// is removed.
 				if (nearestBeam != null && (nearestPos - mirroredPos).magnitude < 0.125f)
 				{
 					(builder as MechanicBuilder).FinalizeMechanicObj(tempPart.GetComponent<MechanicPart>(), nearestBeam, nearestPos);
 
 					bool mechanicLinkConnectedSuccessfully = (builder as MechanicBuilder).MakeJoint(tempPart.GetComponent<MechanicPart>());
 
-					// Error destroys the builder's own tempPart, not this copy, which is stored in
-					// MirrorBuilder.
+					// The builder's Error only destroys its own tempPart, so the copy is destroyed here.
 					if (!mechanicLinkConnectedSuccessfully)
 					{
-						(builder as MechanicBuilder).Error();
+						Destroy(tempPart);
 					}
 				}
 				else
 				{
-					(builder as MechanicBuilder).Error();
+					Destroy(tempPart);
 				}
 			}
         }
