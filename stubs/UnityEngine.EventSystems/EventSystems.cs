@@ -8,15 +8,7 @@ namespace UnityEngine.EventSystems
         public bool IsPointerOverGameObject() { return PointerOverGameObject; }
     }
 
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem) { }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-    }
+    public class PointerEventData { }
 
     public interface IPointerDownHandler
     {

@@ -1,7 +1,6 @@
 // Plain stand-in for Unity's UI package (UnityEngine.UI), written from what the game's scripts call.
 using System;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
@@ -28,29 +27,12 @@ namespace UnityEngine.UI
     public class Selectable : MonoBehaviour
     {
         public bool interactable = true;
-        public Graphic targetGraphic;
 
-        // Without a target graphic, the object's own graphic stands in (Unity's editor sets it when the component is added).
-        public Image image
-        {
-            get { return (targetGraphic != null ? targetGraphic : GetComponent<Graphic>()) as Image; }
-            set { targetGraphic = value; }
-        }
-
-        protected bool Clickable() { return isActiveAndEnabled && interactable; }
+        // The object's own image is the target graphic (Unity's editor sets it when the component is added).
+        public Image image { get { return GetComponent<Image>(); } }
     }
 
-    public class Button : Selectable
-    {
-        public class ButtonClickedEvent : UnityEvent { }
-
-        [NonSerialized] public ButtonClickedEvent onClick = new ButtonClickedEvent();
-
-        public void OnPointerClick(PointerEventData eventData)
-        {
-            if (Clickable()) onClick.Invoke();
-        }
-    }
+    public class Button : Selectable { }
 
     public class Toggle : Selectable
     {
@@ -67,15 +49,7 @@ namespace UnityEngine.UI
             {
                 if (m_IsOn == value) return;
                 m_IsOn = value;
-                if (m_Group != null && m_Group.isActiveAndEnabled && isActiveAndEnabled)
-                {
-                    // In a group that may not be switched off, the last toggle on stays on.
-                    if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
-                    {
-                        m_IsOn = true;
-                        m_Group.NotifyToggleOn(this);
-                    }
-                }
+                if (m_IsOn && m_Group != null && m_Group.isActiveAndEnabled && isActiveAndEnabled) m_Group.NotifyToggleOn(this);
                 onValueChanged.Invoke(m_IsOn);
             }
         }
@@ -89,21 +63,12 @@ namespace UnityEngine.UI
                 if (value != null && m_IsOn && isActiveAndEnabled) value.NotifyToggleOn(this);
             }
         }
-
-        public void OnPointerClick(PointerEventData eventData)
-        {
-            if (Clickable()) isOn = !isOn;
-        }
     }
 
     // The group's toggles are the enabled toggles on active objects whose group is this one.
     public class ToggleGroup : MonoBehaviour
     {
-        public bool allowSwitchOff;
-
         Toggle[] Toggles() { return Array.FindAll(FindObjectsOfType<Toggle>(), t => t.group == this && t.isActiveAndEnabled); }
-
-        public bool AnyTogglesOn() { return Array.Exists(Toggles(), t => t.isOn); }
 
         public void NotifyToggleOn(Toggle toggle)
         {

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public float fieldOfView = 60;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000;
         public RenderTexture targetTexture;
 
         public static Camera main

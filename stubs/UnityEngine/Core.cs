@@ -100,7 +100,6 @@ namespace UnityEngine
             else Engine.StopInactiveCoroutines();
         }
 
-        public bool CompareTag(string t) { return tag == t; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
@@ -207,11 +206,6 @@ namespace UnityEngine
             Engine.coroutines.Add(co);
             Engine.Advance(co);
             return co;
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (var co in Engine.coroutines.Where(c => c.owner == this)) co.done = true;
         }
     }
 

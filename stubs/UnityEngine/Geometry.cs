@@ -23,33 +23,6 @@ namespace UnityEngine
             return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
         }
 
-        public bool Intersects(Bounds b)
-        {
-            Vector3 lo = min, hi = max, blo = b.min, bhi = b.max;
-            return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
-        }
-
-        /// <summary>Grows the box to take in the point.</summary>
-        public void Encapsulate(Vector3 p)
-        {
-            Vector3 lo = min, hi = max;
-            SetMinMax(new Vector3(Mathf.Min(lo.x, p.x), Mathf.Min(lo.y, p.y), Mathf.Min(lo.z, p.z)),
-                      new Vector3(Mathf.Max(hi.x, p.x), Mathf.Max(hi.y, p.y), Mathf.Max(hi.z, p.z)));
-        }
-
-        public void Encapsulate(Bounds b)
-        {
-            Encapsulate(b.min);
-            Encapsulate(b.max);
-        }
-
-        void SetMinMax(Vector3 lo, Vector3 hi)
-        {
-            extents = (hi - lo) * 0.5f;
-            center = lo + extents;
-        }
-
-        public override string ToString() => "Center: " + center + ", Extents: " + extents;
     }
 
     public struct Rect
@@ -76,8 +49,5 @@ namespace UnityEngine
 
         public Vector3 direction { get => _direction; set => _direction = value.normalized; }
 
-        public Vector3 GetPoint(float distance) => origin + _direction * distance;
-
-        public override string ToString() => "Origin: " + origin + ", Dir: " + _direction;
     }
 }

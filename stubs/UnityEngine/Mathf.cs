@@ -40,25 +40,10 @@ namespace UnityEngine
 
         /// <summary>Halves go to the even neighbour: Round(2.5f) is 2, Round(3.5f) is 4.</summary>
         public static float Round(float f) => MathF.Round(f);
-        public static int RoundToInt(float f) => (int)MathF.Round(f);
         public static int FloorToInt(float f) => (int)MathF.Floor(f);
-        public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
 
         /// <summary>1 for zero and positive numbers, -1 for negative ones.</summary>
         public static float Sign(float f) => f >= 0 ? 1 : -1;
-
-        public static bool Approximately(float a, float b) =>
-            MathF.Abs(b - a) < MathF.Max(1E-06f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), Epsilon * 8);
-
-        /// <summary>t wrapped into [0, length).</summary>
-        public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0, length);
-
-        /// <summary>t bounced between 0 and length.</summary>
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2);
-            return length - MathF.Abs(t - length);
-        }
 
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime) =>
             SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);

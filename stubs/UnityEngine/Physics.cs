@@ -38,12 +38,10 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool isKinematic;
-        public bool useGravity = true;
         public float mass = 1;
         public float drag;
         [NonSerialized] public bool detectCollisions = true;
         [NonSerialized] public Vector3 velocity;
-        [NonSerialized] public Vector3 angularVelocity;
 
         public void WakeUp() { }
     }
@@ -90,10 +88,6 @@ namespace UnityEngine
             }
         }
 
-        public static string LayerToName(int layer)
-        {
-            lock (layers) return layers.FirstOrDefault(p => p.Value == layer).Key ?? "";
-        }
 
         public static int GetMask(params string[] layerNames)
         {
@@ -301,14 +295,12 @@ namespace UnityEngine
     {
         public float targetVelocity;
         public float force;
-        public bool freeSpin;
     }
 
     public struct SoftJointLimit
     {
         public float limit;
         public float bounciness;
-        public float contactDistance;
     }
 
     public struct SoftJointLimitSpring

@@ -10,12 +10,6 @@ namespace UnityEngine
         public Material[] sharedMaterials = new Material[1];
         [NonSerialized] Material[] instances;
 
-        public Material sharedMaterial
-        {
-            get { return sharedMaterials != null && sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
-            set { sharedMaterials = new[] { value }; instances = null; }
-        }
-
         // This renderer's own copies of its shared materials, made on first access.
         public Material[] materials
         {
