@@ -343,7 +343,7 @@ public class PartsMenu : MonoBehaviour
     {
         if (_currentBtn != null)
         {
-            SetTextToBtn(_currentBtn, Utils.CamelCaseToSpaces(GetKeyStr(_tempKeyCode)));
+            SetTextToBtn(_currentBtn, GetKeyStr(_tempKeyCode));
 
         }
 

@@ -6,9 +6,9 @@ public class SceneLoaderCanvas : MonoBehaviour
     public RectTransform Slider;
 
     /// <summary>
-    /// Mask width is progress times twice the slider width: 0.5 gives the full slider width.
+    /// Mask width is progress times the slider width: 1 gives the full slider width.
     /// </summary>
     public void SetProgress(float progress) {
-        Mask.sizeDelta = new Vector2(progress * Slider.sizeDelta.x * 2f, Slider.sizeDelta.y);
+        Mask.sizeDelta = new Vector2(progress * Slider.sizeDelta.x, Slider.sizeDelta.y);
     }
 }

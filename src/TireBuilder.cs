@@ -10,7 +10,7 @@ public class TireBuilder : MonoBehaviour {
     void Start() {
         planeLayerMask = LayerMask.NameToLayer("buildingPlane");
         fogLayerMask = LayerMask.NameToLayer("FogVolume");
-        draggableMask = LayerMask.NameToLayer("Draggable");
+        draggableMask = LayerMask.NameToLayer("draggable");
     }
 
     public Tire CreateTire(Vector3 position, Vector3 forward) {

@@ -43,6 +43,9 @@ public class CareerTests : GameTest
         Assert.False(finish.activeSelf);
         Assert.NotNull(game.CurrentRover);
         Assert.Equal(1, game.CurrentRover.FindConnections().Count(p => p is Tire));
+        // The loading bar fills the slider's width as the mission scene loads: half loaded, half full.
+        game.LoaderCanvas.SetProgress(0.5f);
+        Assert.Equal(game.LoaderCanvas.Slider.sizeDelta.x / 2, game.LoaderCanvas.Mask.sizeDelta.x, 1);
 
         Assert.True(game.BuildingAreaPlane.gameObject.activeSelf);
         Find<MenuHandler>().Play();

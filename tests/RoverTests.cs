@@ -156,6 +156,13 @@ public class RoverTests : GameTest
         Press(KeyCode.N);
         Assert.Equal(KeyCode.PageUp, tire.GetActionKey(1));
         Assert.Equal("Page" + Environment.NewLine + "Up", Text(parts.TireDownBtn));
+        // So does picking another key button while one waits.
+        parts.BackwardTire();
+        parts.SelectKey(parts.TireDownBtn);
+        Engine.Step();
+        parts.ForwardTire();
+        parts.SelectKey(parts.TireUpBtn);
+        Assert.Equal("Page" + Environment.NewLine + "Up", Text(parts.TireDownBtn));
     }
 
     [Fact]
