@@ -112,9 +112,21 @@ public class CareerTests : GameTest
         Engine.Step(2);
         Assert.NotNull(Find<MissionMenuHandler>());
         Load("careerBuildingScene", 0);
-        Loaded().Mission.gameMenu.MainMenuClicked();
+        game = Loaded();
+        Find<MenuBar>().Teleport();
+        Engine.Step();
+        game.CurrentRover.transform.position = ((Mission1)game.Mission).FinishCollider.transform.position + Vector3.up;
+        Engine.Step(3);
+        Assert.True(game.Mission.Finished);
+        game.Mission.gameMenu.MainMenuClicked();
         Engine.Step(2);
-        Assert.NotNull(Find<MainMenu>());
+        Find<MainMenu>().Quit();
+
+        // A fresh start reads the PlayerPrefs file that Quit wrote: both wins are kept.
+        Engine.Reset();
+        UserSession.Instance.SelectPlayer("pilot");
+        Assert.True(UserSession.Instance.Career.Planets[0].Missions[0].Passed);
+        Assert.True(UserSession.Instance.Career.Planets[0].Missions[1].Passed);
     }
 
     [Fact]

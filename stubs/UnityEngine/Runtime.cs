@@ -96,7 +96,8 @@ namespace UnityEngine
     {
         public static int targetFrameRate = -1;
         public static bool isPlaying { get { return true; } }
-        public static void Quit() { }
+        // Unity writes PlayerPrefs to disk when the application quits.
+        public static void Quit() { PlayerPrefs.Save(); }
     }
 
     public static class Screen
