@@ -57,7 +57,6 @@ public abstract class GameHandler : MonoBehaviour
         Mode = builderHandler != null ? GameMode.Building : GameMode.Driving;
         instance = this;
         SetSlot(0);
-        MenuMusic.Instance.Stop();
     }
 
     public CentralUnit GetRoverByConnectionId(string id)

@@ -74,6 +74,8 @@ public class MenuHandler : MonoBehaviour
         // building mode and only when not already building.
         if (Input.GetKeyDown(KeyCode.Escape) && game.Mode == GameHandler.GameMode.Building && Mode != MenuMode.Build)
         {
+            if (Mode == MenuMode.Tutorial)
+                StartCoroutine(ChangeAmbientVolume(1.0f));
             Mode = MenuMode.Build;
             CheckMenus();
         }

@@ -150,17 +150,35 @@ public class MenuTests : GameTest
         Load("mainMenuScene");
         var music = GameObject.Find("MenuMusic").GetComponent<AudioSource>();
         Assert.True(music.isPlaying);
+        var volume = music.volume;
+        Find<MainMenu>().OpenSandbox();
+        FadesOut(music, volume);
+        Assert.NotNull(Find<global::Sandbox>());
+        Load("mainMenuScene");
+        Assert.True(music.isPlaying);
+        UserSession.Instance.SelectPlayer("Ann");
         Load("missionMenuScene", 3);
         Assert.Same(music, GameObject.Find("MenuMusic").GetComponent<AudioSource>());
         Assert.True(music.isPlaying);
-        var volume = music.volume;
         Find<MissionMenuHandler>().BeginMission();
-        Engine.Step(60);
+        FadesOut(music, volume);
         Assert.NotNull(Find<CareerBuilding>());
-        Assert.False(music.isPlaying);
-        Assert.Equal(volume, music.volume);
         Load("mainMenuScene");
         Assert.True(music.isPlaying);
+    }
+
+    // The music goes on playing while its volume falls, then stops with its volume put back.
+    static void FadesOut(AudioSource music, float volume)
+    {
+        var faded = false;
+        for (int i = 0; i < 200 && music.isPlaying; i++)
+        {
+            Engine.Step();
+            faded |= music.isPlaying && music.volume < volume;
+        }
+        Assert.True(faded);
+        Assert.False(music.isPlaying);
+        Assert.Equal(volume, music.volume);
     }
 
     [Fact]

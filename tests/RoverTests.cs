@@ -450,5 +450,15 @@ public class RoverTests : GameTest
         Assert.False(menu.TutorialCanvas.gameObject.activeSelf);
         Assert.True(menu.BuildingMenu.gameObject.activeSelf);
         Assert.True(menu.AmbientSound.volume > 0.95f);
+
+        // Escape leaves the tutorial as Close does, ambient sound included.
+        menu.ShowTutorial();
+        Engine.Step(30);
+        Input.SetKey(KeyCode.Escape, true);
+        Engine.Step();
+        Input.SetKey(KeyCode.Escape, false);
+        Engine.Step(30);
+        Assert.False(menu.TutorialCanvas.gameObject.activeSelf);
+        Assert.True(menu.AmbientSound.volume > 0.95f);
     }
 }
