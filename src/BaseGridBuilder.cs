@@ -340,6 +340,8 @@ public abstract class BaseGridBuilder : MonoBehaviour, IBuilder
 		if (!success)
 		{
 			Error();
+			// Joints that other parts already made to the refused part go with it.
+			FindObjectOfType<RoverBuilder>().CheckJoints();
 		}
 
 		return success;

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -78,6 +79,27 @@ public class BuildingTests : GameTest
         Draw(1, W(1, 0.5f), W(0.5f, 1));
         Assert.True(Joined<ConfigurableJoint>(Part<Link>(W(1, 0.5f)), Part<Beam>(W(1, -0.5f))));
         Assert.Equal(4, All<GridPart>().Length);
+
+        // A beam refused for lying along another keeps none of the joints that the unit or a rod made to it.
+        var rod = Part<Rod>(W(1.25f, -0.5f));
+        var unitJoints = cu.GetComponents<Joint>().Length;
+        var rodJoints = rod.GetComponents<Joint>().Length;
+        var rodModels = rod.GetComponentsInChildren<JointModel>().Length;
+        Draw(0, W(0, 0), W(0.75f, 0));
+        Draw(0, W(1.25f, 0.25f), W(0.75f, 0.75f));
+        Assert.Equal(4, All<GridPart>().Length);
+        Assert.Equal(unitJoints, cu.GetComponents<Joint>().Length);
+        Assert.Equal(rodJoints, rod.GetComponents<Joint>().Length);
+        Assert.Equal(rodModels, rod.GetComponentsInChildren<JointModel>().Length);
+        SavedJointsNameParts();
+    }
+
+    /// <summary>Every part that the saved rover's joints connect to is a part of the rover.</summary>
+    static void SavedJointsNameParts()
+    {
+        var json = StorageModel.GetRoverJson(GameHandler.Instance.CurrentRover);
+        var ids = Regex.Matches(json, "\"Id\":\"([^\"]*)\"").Select(m => m.Groups[1].Value).ToList();
+        Assert.All(Regex.Matches(json, "\"Secondary\\w+Id\":\"([^\"]*)\""), m => Assert.Contains(m.Groups[1].Value, ids));
     }
 
     [Fact]
@@ -173,6 +195,16 @@ public class BuildingTests : GameTest
         Draw(2, W(1.5f, 0), W(2, 0.25f));
         Assert.Equal(3, All<Spring>().Count(s => s.Joint != null));
         Assert.Equal(3, All<Spring>().Length);
+
+        // Mirrored in Y, a beam on y = 0 falls on its own copy: the copy is refused and the unit keeps no joint to it.
+        menu.ClearAll();
+        Engine.Step(15);
+        menu.MirrorXChanged(false);
+        menu.MirrorYChanged(true);
+        Draw(0, W(0.25f, 0), W(2, 0));
+        Assert.Single(All<Beam>());
+        Assert.Single(GameHandler.Instance.CurrentRover.GetComponents<Joint>());
+        SavedJointsNameParts();
     }
 
     [Fact]
