@@ -44,9 +44,20 @@ public static class Scenes
         }
     }
 
-    // mainMenuScene: the player list and the sandbox, career and quit buttons' MainMenu.
+    // mainMenuScene: the player list and the sandbox, career and quit buttons' MainMenu, the Steam name and
+    // the camera orbiting a showcase rover.
     static void MainMenuScene()
     {
+        Make<SteamTest>("SteamTest");
+        var menuCamera = Obj("Main Camera");
+        menuCamera.tag = "MainCamera";
+        menuCamera.AddComponent<Camera>();
+        menuCamera.transform.position = new Vector3(0, 3, 0);
+        var rotator = menuCamera.AddComponent<CameraRotator>();
+        rotator.CameraTarget = Obj("ShowcaseRover").transform;
+        rotator.diameter = 8;
+        rotator.speed = 0.1f;
+
         var menu = Obj("MainMenu");
         menu.AddComponent<Animator>();
         var mainMenu = menu.AddComponent<MainMenu>();
@@ -101,6 +112,25 @@ public static class Scenes
         mainCamera.tag = "MainCamera";
         mainCamera.AddComponent<Camera>();
         mainCamera.AddComponent<camera>();
+        mainCamera.AddComponent<FogVolumeRenderer>();
+        mainCamera.AddComponent<VolumetricLightRenderer>();
+        mainCamera.AddComponent<FogVolumeOptimizer>();
+
+        // The garage: its walls, its volumetric light eased by LightHandler, and a flickering lamp.
+        var garage = Make<MeshRenderer>("Garage");
+        garage.transform.localScale = new Vector3(30, 10, 30);
+        var lightHandler = Make<LightHandler>("LightHandler");
+        lightHandler.Garage = garage;
+        lightHandler.Camera = mainCamera.transform;
+        lightHandler.Light = Spot("GarageLight", new Vector3(0, 8, 0));
+        lightHandler.Light.tag = "garageDirectionalLight";
+        var lamp = Make<Light>("Lamp");
+        lamp.gameObject.AddComponent<MeshRenderer>();
+        lamp.gameObject.AddComponent<FlickingLight>().myLight = lamp;
+        // Made inactive so that the list is set before Awake reads it, as in a scene file.
+        var lamps = Obj("GarageLights", null, false);
+        lamps.AddComponent<GarageLightsOptimizer>().LightsToOptimizeOff.Add(lamp);
+        lamps.SetActive(true);
 
         var plane = Obj("BuildingPlane");
         plane.tag = "buildingPlane";
@@ -198,9 +228,15 @@ public static class Scenes
         career.LoaderCanvas.Slider = Rect("Slider", career.LoaderCanvas.transform, new Vector2(300, 20));
     }
 
-    // mission0-7, titanmission0-7: the mission, with its finish pad or its supply boxes and their destination.
+    // mission0-7, titanmission0-7: the mission, with its finish pad or its supply boxes and their destination,
+    // the fog, a volumetric spot light and the plants on their markers.
     static void MissionScene(Type type)
     {
+        Make<FogVolume>("FogVolume");
+        Spot("MissionLight", new Vector3(0, 10, 30));
+        var plants = Make<objectCreator>("Plants");
+        foreach (var marker in new[] { "tree1", "tree3", "bush2", "bush4" })
+            Obj(marker, plants.transform).transform.position = new Vector3(plants.transform.childCount * 6 - 15, 0, 50);
         var mission = (BaseMission)Obj(type.Name).AddComponent(type);
         var finish = type.GetField("FinishCollider");
         if (finish != null)
@@ -261,6 +297,14 @@ public static class Scenes
     static Image Panel(string name, Transform parent, float height)
     {
         return Rect(name, parent, new Vector2(600, height)).gameObject.AddComponent<Image>();
+    }
+
+    static VolumetricLight Spot(string name, Vector3 position)
+    {
+        var light = Make<Light>(name);
+        light.type = LightType.Spot;
+        light.transform.position = position;
+        return light.gameObject.AddComponent<VolumetricLight>();
     }
 
     static BoxCollider Pad(string name, Vector3 position)

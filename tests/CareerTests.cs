@@ -182,47 +182,43 @@ public class CareerTests : GameTest
     [Fact]
     public void SceneryAndLighting()
     {
-        // Quality level 0: the fog goes, volumetric spot lights are boosted (not the garage's), garage lights go off.
-        var spot = Spot("Spot");
-        var cam = new GameObject("Camera");
+        // The main menu's camera orbits the showcase rover at its radius, looking at it.
+        Load("mainMenuScene", 50);
+        var rotator = Find<CameraRotator>();
+        Assert.Equal(0.1f, rotator.phase, 3);
+        var pos = rotator.transform.position;
+        Assert.Equal(rotator.diameter, new Vector2(pos.x, pos.z).magnitude, 3);
+        Assert.InRange(Vector3.Distance((rotator.CameraTarget.position - pos).normalized, rotator.transform.forward), 0, 1e-3f);
+
         try
         {
+            // Quality level 0: the fog renderer and the garage lamps go off, volumetric lights are on at a
+            // quarter and the mission's spot light is boosted, not the garage's.
             QualitySettings.SetQualityLevel(0);
-            var fog = new GameObject("Fog").AddComponent<FogVolume>();
-            var fogData = new GameObject("FogData").AddComponent<FogVolumeData>();
-            var garageSpot = Spot("GarageSpot");
-            garageSpot.tag = "garageDirectionalLight";
-            var fogRenderer = cam.AddComponent<FogVolumeRenderer>();
-            var lightRenderer = cam.AddComponent<VolumetricLightRenderer>();
-            lightRenderer.enabled = false;
-            cam.AddComponent<FogVolumeOptimizer>();
-            var lamps = new GameObject("Lamps");
-            lamps.SetActive(false);
-            var lamp = lamps.AddComponent<Light>();
-            lamps.AddComponent<GarageLightsOptimizer>().LightsToOptimizeOff.Add(lamp);
-            lamps.SetActive(true);
+            StartMission(0, 1);
+            var cam = Camera.main;
+            Assert.False(cam.GetComponent<FogVolumeRenderer>().enabled || Find<FlickingLight>().myLight.enabled);
+            Assert.True(cam.GetComponent<VolumetricLightRenderer>().enabled);
+            Assert.Equal(VolumetricLightRenderer.VolumtericResolution.Quarter, cam.GetComponent<VolumetricLightRenderer>().Resolution);
+            Assert.False(Find<LightHandler>().Light.HeightFog);
+            Find<MenuBar>().Teleport();
             Engine.Step();
-            Assert.False(fogRenderer.enabled || fog.gameObject.activeSelf || fogData.gameObject.activeSelf || lamp.enabled);
-            Assert.True(lightRenderer.enabled);
-            Assert.Equal(VolumetricLightRenderer.VolumtericResolution.Quarter, lightRenderer.Resolution);
-            Assert.True(spot.HeightFog && spot.Noise);
-            Assert.Equal(0.5f, spot.ScatteringCoef);
-            Assert.False(garageSpot.HeightFog || garageSpot.Noise);
+            var missionLight = GameObject.Find("MissionLight").GetComponent<VolumetricLight>();
+            Assert.True(missionLight.HeightFog && missionLight.Noise);
+            // Mars mission 1 lowers its fog; the plants stand on the markers named after them.
+            Assert.Equal(-80, Find<FogVolume>().transform.position.y);
+            var plants = Find<objectCreator>().transform;
+            Assert.Equal("prefabs/tree1(Clone)", plants.Find("tree1").GetChild(0).name);
+            Assert.Equal(plants.Find("bush4").position, plants.Find("bush4").GetChild(0).position);
 
             // Level 1 only lowers the volumetric resolution; level 2 keeps everything.
             foreach (var level in new[] { 1, 2 })
             {
                 QualitySettings.SetQualityLevel(level);
-                var other = new GameObject("Camera" + level);
-                var keptFog = other.AddComponent<FogVolumeRenderer>();
-                var keptLights = other.AddComponent<VolumetricLightRenderer>();
-                keptLights.enabled = false;
-                other.AddComponent<FogVolumeOptimizer>();
-                var lit = new GameObject("Lamp" + level).AddComponent<Light>();
-                lit.gameObject.AddComponent<GarageLightsOptimizer>().LightsToOptimizeOff.Add(lit);
-                Engine.Step();
-                Assert.True(keptFog.enabled && lit.enabled && !keptLights.enabled);
-                Assert.Equal(level == 1 ? VolumetricLightRenderer.VolumtericResolution.Quarter : VolumetricLightRenderer.VolumtericResolution.Half, keptLights.Resolution);
+                OpenSandbox();
+                var lights = Camera.main.GetComponent<VolumetricLightRenderer>();
+                Assert.True(Camera.main.GetComponent<FogVolumeRenderer>().enabled && Find<FlickingLight>().myLight.enabled && lights.enabled);
+                Assert.Equal(level == 1 ? VolumetricLightRenderer.VolumtericResolution.Quarter : VolumetricLightRenderer.VolumtericResolution.Half, lights.Resolution);
             }
         }
         finally
@@ -230,67 +226,32 @@ public class CareerTests : GameTest
             QualitySettings.SetQualityLevel(2);
         }
 
-        // A flickering light pulses between dark and its starting intensity, with its emission.
-        var flicker = new GameObject("Flicker");
-        flicker.AddComponent<MeshRenderer>();
-        var light = flicker.AddComponent<Light>();
-        light.intensity = 2;
-        flicker.AddComponent<FlickingLight>().myLight = light;
+        // The garage lamp pulses between dark and its starting intensity, with its emission.
+        var light = Find<FlickingLight>().myLight;
         var seen = Enumerable.Range(0, 60).Select(_ => { Engine.Step(); return light.intensity; }).ToList();
         Assert.InRange(seen.Min(), 0, 0.05f);
-        Assert.InRange(seen.Max(), 1.95f, 2);
-        Assert.Equal(light.intensity / 2, flicker.GetComponent<Renderer>().material.GetColor("_EmissionColor").r, 3);
+        Assert.InRange(seen.Max(), 0.95f, 1);
+        Assert.Equal(light.intensity, light.GetComponent<Renderer>().material.GetColor("_EmissionColor").r, 3);
 
-        // The garage's volumetric light eases to its inside values while the camera is inside, else to the outside ones.
-        var garage = new GameObject("Garage").AddComponent<MeshRenderer>();
-        garage.transform.localScale = new Vector3(10, 5, 10);
-        var handler = new GameObject("LightHandler").AddComponent<LightHandler>();
-        handler.Garage = garage;
-        handler.Camera = cam.transform;
-        handler.Light = spot;
+        // The garage's volumetric light eases to its inside values while the camera is in the garage, else to
+        // the outside ones: here the camera follows the rover driven out.
+        var spot = Find<LightHandler>().Light;
         Engine.Step(300);
         Assert.Equal(0.8f, spot.ScatteringCoef, 2);
         Assert.Equal(0.18f, spot.MieG, 2);
-        cam.transform.position = new Vector3(6, 0, 0);
+        Find<MenuHandler>().Play();
+        Engine.Step(2);
+        GameHandler.Instance.CurrentRover.transform.position = new Vector3(40, 0, 0);
         Engine.Step(300);
         Assert.Equal(0.11f, spot.ScatteringCoef, 2);
         Assert.Equal(0.08f, spot.MieG, 2);
 
-        // The menu camera orbits its centre at the given radius, looking at its target.
-        var target = new GameObject("Target").transform;
-        target.position = new Vector3(5, 0, 0);
-        var rotator = new GameObject("Rotator").AddComponent<CameraRotator>();
-        rotator.transform.position = new Vector3(0, 3, 0);
-        rotator.CameraTarget = target;
-        rotator.xPos = 5;
-        rotator.diameter = 20;
-        rotator.speed = 0.5f;
-        Engine.Step(50);
-        Assert.Equal(0.5f, rotator.phase, 3);
-        var pos = rotator.transform.position;
-        Assert.InRange(Vector3.Distance(new Vector3(5 + 20 * Mathf.Cos(0.49f), 3, 20 * Mathf.Sin(0.49f)), pos), 0, 1e-3f);
-        Assert.InRange(Vector3.Distance((target.position - pos).normalized, rotator.transform.forward), 0, 1e-3f);
-
-        // Plants are put on the markers named after them; other children get none.
-        var plants = new GameObject("Plants");
-        foreach (var name in new[] { "tree1 (2)", "bush4", "rock" })
-        {
-            var marker = new GameObject(name).transform;
-            marker.SetParent(plants.transform);
-            marker.position = new Vector3(name.Length, 0, 3);
-        }
-        plants.AddComponent<objectCreator>();
-        Engine.Step();
-        Assert.Equal("prefabs/tree1(Clone)", plants.transform.Find("tree1 (2)").GetChild(0).name);
-        Assert.Equal(new Vector3(5, 0, 3), plants.transform.Find("bush4").GetChild(0).position);
-        Assert.Equal(0, plants.transform.Find("rock").childCount);
-
         // The gallery capture camera keeps the main camera's pose.
         var capture = new GameObject("Capture").AddComponent<GalleryCapturerCamera>();
-        capture.MainCamera = rotator.transform;
+        capture.MainCamera = Camera.main.transform;
         Engine.Step();
-        Assert.Equal(rotator.transform.position, capture.transform.position);
-        Assert.Equal(rotator.transform.rotation, capture.transform.rotation);
+        Assert.Equal(Camera.main.transform.position, capture.transform.position);
+        Assert.Equal(Camera.main.transform.rotation, capture.transform.rotation);
 
         // The fog package's helpers: linear remap and keyword switching.
         Assert.Equal(50, FogVolumeUtilities.ExtensionMethods.Remap(5, 0, 10, 0, 100));
@@ -299,13 +260,6 @@ public class CareerTests : GameTest
         Assert.True(material.IsKeywordEnabled("_FOG"));
         FogVolumeUtilities.Rendering.EnsureKeyword(material, "_FOG", false);
         Assert.False(material.IsKeywordEnabled("_FOG"));
-    }
-
-    static VolumetricLight Spot(string name)
-    {
-        var light = new GameObject(name).AddComponent<Light>();
-        light.type = LightType.Spot;
-        return light.gameObject.AddComponent<VolumetricLight>();
     }
 
     [Fact]

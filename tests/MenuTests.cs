@@ -189,8 +189,7 @@ public class MenuTests : GameTest
         Console.SetOut(log);
         try
         {
-            new GameObject("Steam").AddComponent<SteamTest>();
-            Engine.Step();
+            Load("mainMenuScene", 2);
         }
         finally
         {
