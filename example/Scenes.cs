@@ -116,7 +116,7 @@ public static class Scenes
         mainCamera.AddComponent<VolumetricLightRenderer>();
         mainCamera.AddComponent<FogVolumeOptimizer>();
 
-        // The garage: its walls, its volumetric light eased by LightHandler, and a flickering lamp.
+        // The garage: a blank placeholder whose bounds LightHandler reads, its volumetric light and a flickering lamp.
         var garage = Make<MeshRenderer>("Garage");
         garage.transform.localScale = new Vector3(30, 10, 30);
         var lightHandler = Make<LightHandler>("LightHandler");
