@@ -236,6 +236,7 @@ public class SerializableMotor {
 /// <summary>
 /// To define a common structure for Hydraulic and Spring classes to reduce duplication.
 /// </summary>
+[System.Serializable]
 public abstract class SerializableMechanicPart {
     // The id of the part.
     public string Id;

@@ -17,10 +17,11 @@ namespace UnityEngine
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        /// <summary>The fields Unity serializes: public or [SerializeField], not [NonSerialized], of a serializable type.</summary>
+        /// <summary>The fields Unity serializes: public or [SerializeField], not [NonSerialized], of a serializable type;
+        /// a plain class's base class gives its fields only when it is [Serializable] too.</summary>
         internal static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
-            for (var t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+            for (var t = type; t != null && t != typeof(Object) && t != typeof(object) && (t == type || t.IsDefined(typeof(SerializableAttribute), false) || typeof(Object).IsAssignableFrom(t)); t = t.BaseType)
                 foreach (var f in t.GetFields(Fields))
                     if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && IsSerializable(f.FieldType))
                         yield return f;
