@@ -65,10 +65,15 @@ public class HydraulicBuilder : MechanicBuilder
     public MechanicPart FromSerializable(SerializableHydraulic serializable)
     {
         // The loaded index is swapped in only for the base build, then restored for later new
-        // rams.
+        // rams, also when the base build gives no ram.
         var temp = CurrentIndex;
         CurrentIndex = serializable.Index;
         var part = base.FromSerializable(serializable) as Hydraulic;
+        if (part == null)
+        {
+            CurrentIndex = temp;
+            return null;
+        }
         part.InitializeLength = serializable.InitializeLength;
         part.InitDist((part.EndPos - part.StartPos).magnitude);
         CurrentIndex = temp;

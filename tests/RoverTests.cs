@@ -216,6 +216,17 @@ public class RoverTests : GameTest
         Find<MenuHandler>().Save();
         Engine.Step();
         Assert.Equal(summary, Summary(Stored(0)));
+
+        // A ram whose main beam is unknown is left out, and the parts after it still load.
+        var rover = JsonUtility.FromJson<SerializableRover>(FullRover());
+        rover.Hydraulics[0].MainBeamId = "none";
+        rover.Hydraulics[0].Index = 1;
+        Store(0, JsonUtility.ToJson(rover));
+        OpenSandbox();
+        Assert.Empty(All<Hydraulic>());
+        Assert.Single(All<Rotor>());
+        Assert.Single(All<Tire>());
+        Assert.Equal(0, Find<HydraulicBuilder>().CurrentIndex);
     }
 
     [Fact]
