@@ -16,9 +16,9 @@ public class CollectableItem : MonoBehaviour {
     // Use this for initialization
     void Start () {
         // Default destination is the first collider under the object tagged "Respawn"; the call
-        // below locks it in, so later calls need force to replace it.
-        destination = GameObject.FindGameObjectWithTag("Respawn").GetComponentInChildren<Collider>();
-        SetDestBounds(destination);
+        // below locks it in unless one was set before, so later calls need force to replace it.
+        var respawn = GameObject.FindGameObjectWithTag("Respawn").GetComponentInChildren<Collider>();
+        SetDestBounds(respawn);
 
         Collected = false;
         Broken = false;

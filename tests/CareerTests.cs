@@ -140,6 +140,15 @@ public class CareerTests : GameTest
         var boxes = UnityEngine.Object.FindObjectsOfType<CollectableItem>();
         Assert.Equal(3, boxes.Length);
         var pad = GameObject.FindGameObjectWithTag("Respawn").transform.position;
+        // A box given its destination before Start keeps it.
+        var target = new GameObject("target").AddComponent<BoxCollider>();
+        target.transform.position = new Vector3(40, 0, 40);
+        var crate = new GameObject("box");
+        crate.AddComponent<BoxCollider>();
+        crate.AddComponent<Rigidbody>();
+        var item = crate.AddComponent<CollectableItem>();
+        item.SetDestBounds(target);
+        crate.transform.position = target.transform.position;
         foreach (var box in boxes.Take(2)) box.transform.position = pad + Vector3.up * 0.3f;
         Engine.Step(60);
         Assert.Equal(2, game.Mission.AchievementsReady);
@@ -147,6 +156,7 @@ public class CareerTests : GameTest
         boxes[2].transform.position = pad + Vector3.up * 0.3f;
         Engine.Step(60);
         Assert.True(boxes.All(b => b.Collected && !b.gameObject.activeSelf));
+        Assert.True(item.Collected);
         Assert.True(game.Mission.Finished);
         Assert.Equal("MISSION COMPLETED!", game.Mission.gameMenu.Title.text);
         Assert.True(UserSession.Instance.Career.Planets[0].Missions[4].Passed);
