@@ -117,6 +117,7 @@ public class MenuHandler : MonoBehaviour
             {
                 SetSlotEnabled(i, true);
             }
+            _isCurrentRoverInArea = false;
         }
         else
         {

@@ -289,6 +289,17 @@ public class RoverTests : GameTest
         Assert.True(cu == null);
         Assert.Equal(15, All<Beam>().Length);
         Assert.Equal(game.CurrentRover, Find<CentralUnit>());
+
+        // Driven from the building area, the rover locks the slots each time; back in the garage they are free.
+        for (int i = 0; i < 2; i++)
+        {
+            menu.Play();
+            Engine.Step(2);
+            Assert.False(menu.slots[1].toggle.enabled);
+            menu.ReturnGarage();
+            Engine.Step(40);
+            Assert.True(menu.slots[1].toggle.enabled);
+        }
     }
 
     [Fact]
