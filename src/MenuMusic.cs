@@ -22,8 +22,7 @@ public class MenuMusic : MonoBehaviour
     }
 
     /// <summary>
-    /// If a "MenuMusic" object already exists it is reused, but _instance stays null, so Instance
-    /// then returns null.
+    /// If a "MenuMusic" object already exists it is reused and gets the player.
     /// </summary>
     static void Init()
     {
@@ -32,11 +31,11 @@ public class MenuMusic : MonoBehaviour
         {
             _music = new GameObject("MenuMusic");
             DontDestroyOnLoad(_music);
-            _instance = _music.AddComponent<MenuMusic>();
-            _instance.Source = _music.AddComponent<AudioSource>();
-            _instance.Source.clip = Resources.Load<AudioClip>("Sounds/menu_music");
-            _instance.Source.playOnAwake = false;
         }
+        _instance = _music.AddComponent<MenuMusic>();
+        _instance.Source = _music.AddComponent<AudioSource>();
+        _instance.Source.clip = Resources.Load<AudioClip>("Sounds/menu_music");
+        _instance.Source.playOnAwake = false;
     }
 
     public void Play()

@@ -147,6 +147,8 @@ public class MenuTests : GameTest
     public void MenuMusic()
     {
         UserSession.Instance.CreatePlayer("Ann");
+        // An object of that name, there before the music is first asked for, becomes the player.
+        UnityEngine.Object.DontDestroyOnLoad(new GameObject("MenuMusic"));
         Load("mainMenuScene");
         var music = GameObject.Find("MenuMusic").GetComponent<AudioSource>();
         Assert.True(music.isPlaying);
