@@ -179,7 +179,7 @@ public abstract class GameHandler : MonoBehaviour
             // The limit 3 matches the three rover slots per mission.
             for (int i = 0; i < 3; i++)
             {
-                if (!Rovers.ContainsKey(i) || Rovers[i].Broken == false)
+                if (!Rovers.ContainsKey(i) || Rovers[i] == null || Rovers[i].Broken == false)
                 {
                     SetSlot(i);
                     thereIsHealthy = true;
