@@ -145,7 +145,7 @@ public abstract class BaseMission : MonoBehaviour
 
         AchievementsReady = achievements;
 
-        if (success)
+        if (success && !Finished)
         {
             GameOver(true);
         }

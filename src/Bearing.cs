@@ -55,10 +55,10 @@ public class Bearing : BasePart
 					{
 						beam.ConnectedBearingSelected = false;
 					}
+					// Restores a direct joint between the two parts the bearing's hinge joint
+					// connected.
+					BaseGridBuilder.MakeJoint(joint.gameObject.GetComponent<GridPart>(), joint.connectedBody.gameObject.GetComponent<GridPart>());
 				}
-				// Restores a direct joint between the two parts the bearing's hinge joint
-				// connected.
-				BaseGridBuilder.MakeJoint(joint.gameObject.GetComponent<GridPart>(), joint.connectedBody.gameObject.GetComponent<GridPart>());
 			}
 		}
 	}

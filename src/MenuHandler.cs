@@ -345,6 +345,7 @@ public class MenuHandler : MonoBehaviour
             AmbientSound.volume = Mathf.Lerp(startVol, volume, t * 2);
             yield return null;
         }
+        AmbientSound.volume = volume;
     }
 
     private IEnumerator CheckSlot()

@@ -9,7 +9,7 @@ public class PartsMenu : MonoBehaviour
     List<BasePart> selectedParts = null;
     Button _currentBtn;
 
-    KeyCode _tempKeyCode;
+    KeyCode? _tempKeyCode;
     int _currentAction;
 
     public Image HydraulicsPanel;
@@ -290,9 +290,9 @@ public class PartsMenu : MonoBehaviour
 
     public void HydraulicInitializeLengthChanged(float value)
     {
-        selectedParts = GameHandler.Instance.GetSelectedParts<Hydraulic>();
+        var hydraulics = GameHandler.Instance.GetSelectedParts<Hydraulic>();
 
-        foreach (Hydraulic item in selectedParts)
+        foreach (Hydraulic item in hydraulics)
         {
             item.InitializeLength = value;
             // Reapplies the new length right away using the part's current span.
@@ -304,9 +304,9 @@ public class PartsMenu : MonoBehaviour
 
     public void RotaryVelocityChanged(float value)
     {
-        selectedParts = GameHandler.Instance.GetSelectedParts<BaseRotaryPart>();
+        var rotarys = GameHandler.Instance.GetSelectedParts<BaseRotaryPart>();
 
-        foreach (BaseRotaryPart item in selectedParts)
+        foreach (BaseRotaryPart item in rotarys)
         {
             item.Speed = value;            
         }
@@ -364,8 +364,8 @@ public class PartsMenu : MonoBehaviour
 
             SetTextToBtn(btn, ""); //Clear
 
-            // Remembered so OnBack can restore the first part's old key.
-            _tempKeyCode = selectedParts[0].GetActionKey(_currentAction);
+            // Remembered so OnBack can restore the key shown before, "-" when the parts disagree.
+            _tempKeyCode = GetKeyCodeFromParts(selectedParts, _currentAction);
         }
     }
 }

@@ -56,6 +56,7 @@ public class RoverGalleryMenu : MonoBehaviour {
             var image = new Texture2D(texture.width, texture.height);
             image.ReadPixels(new Rect(0, 0, texture.width, texture.height), 0, 0);
             string data = Convert.ToBase64String(Utils.ColorsToBytes(image.GetPixels()));
+            Destroy(image);
             GalleryCapturer.gameObject.SetActive(false);
             RenderTexture.active = null;
             StorageModel.SaveRoverImageToGallery(UserSession.Instance.Name, newName, data, texture.width, texture.height);
@@ -75,6 +76,7 @@ public class RoverGalleryMenu : MonoBehaviour {
                 listForDelete.Add(child.gameObject);
             }
         }
+        listForDelete.ForEach(child => Destroy(child.GetComponentInChildren<RawImage>(true).texture));
         listForDelete.ForEach(child => Destroy(child));
 
         var names = StorageModel.GetGalleryRoverNames(UserSession.Instance.Name);

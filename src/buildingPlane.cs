@@ -55,8 +55,8 @@ public class buildingPlane : MonoBehaviour
 
         Forward = forward;
 
-        // While the left button is held, Large mode holds its position. The release frame still
-        // updates it.
+        // While the left button is held, Large mode holds its position, and so does the release
+        // frame.
         if (!(Input.GetMouseButton(0) || Input.GetMouseButtonUp(0)) || CurrentBuildingMode == PlaneMode.Minimal)
         {
             Vector3 pos = new Vector3();
