@@ -65,18 +65,15 @@ public class HydraulicBuilder : MechanicBuilder
     public MechanicPart FromSerializable(SerializableHydraulic serializable)
     {
         // The loaded index is swapped in only for the base build, then restored for later new
-        // rams, also when the base build gives no ram.
+        // rams.
         var temp = CurrentIndex;
         CurrentIndex = serializable.Index;
         var part = base.FromSerializable(serializable) as Hydraulic;
+        CurrentIndex = temp;
         if (part == null)
-        {
-            CurrentIndex = temp;
             return null;
-        }
         part.InitializeLength = serializable.InitializeLength;
         part.InitDist((part.EndPos - part.StartPos).magnitude);
-        CurrentIndex = temp;
 
         for (int i = 0; i < Hydraulic.DefaultActions.Length; i++)
             part.SetKey(i, (KeyCode)(serializable.Actions != null && serializable.Actions.Length > i ? serializable.Actions[i] : (int)Hydraulic.DefaultActions[i]));
