@@ -16,14 +16,14 @@ public abstract class BaseGridBuilder : MonoBehaviour, IBuilder
 	protected GameObject _tempPart;
 	public int CurrentIndex;
 
-	private LayerMask planeLayerMask;
+	private LayerMask planeLayer;
 	private LayerMask fogVolumeLayer;
 
 	private void Start()
 	{
-		// NameToLayer returns a layer index, not a mask; ConnectPartToOtherGridParts shifts these
+		// NameToLayer returns a layer index; ConnectPartToOtherGridParts shifts these
 		// indices into bits.
-		planeLayerMask = LayerMask.NameToLayer("buildingPlane");
+		planeLayer = LayerMask.NameToLayer("buildingPlane");
 		fogVolumeLayer = LayerMask.NameToLayer("FogVolume");
 	}
 
@@ -34,8 +34,7 @@ public abstract class BaseGridBuilder : MonoBehaviour, IBuilder
 
 	protected virtual Vector3? GetWorldPosition(Vector3 mousePos)
 	{
-		var worldPos = Grid.GetGridPosition(mousePos);
-		return worldPos;
+		return Grid.GetGridPosition(mousePos);
 	}
 
 	public Vector3? OnStart(Vector3 position)
@@ -308,7 +307,7 @@ public abstract class BaseGridBuilder : MonoBehaviour, IBuilder
 	{
 		bool success = false;
 		// Overlap test over the part's box, skipping the building plane and fog volume layers.
-		var colliders = Physics.OverlapBox(part.transform.position, (part.GetBoundingBox()) / 2, part.transform.rotation, ~((1 << planeLayerMask.value) | (1 << fogVolumeLayer.value)));
+		var colliders = Physics.OverlapBox(part.transform.position, (part.GetBoundingBox()) / 2, part.transform.rotation, ~((1 << planeLayer.value) | (1 << fogVolumeLayer.value)));
 		foreach (var collider in colliders)
 		{
 			var partModel = collider.gameObject.GetComponentInParent<GridPart>();

@@ -25,15 +25,15 @@ public class BeamBuilder : BaseGridBuilder
 		beamObj.transform.LookAt(endPosition);
 		beamObj.GetComponentInChildren<Collider>().enabled = true;
 		beamObj.GetComponentInChildren<Renderer>().enabled = true;
-		var gridPart = beamObj.GetComponent<Beam>();
-		gridPart.StartPos = startPosition;
-		gridPart.EndPos = endPosition;
+		var beam = beamObj.GetComponent<Beam>();
+		beam.StartPos = startPosition;
+		beam.EndPos = endPosition;
 		// Index 0 beams weigh 0.6 per unit length, others 0.4, with 0.3 the minimum; a length-2
 		// index-1 beam weighs 0.8.
 		var massMod = CurrentIndex == 0 ? 0.6f : 0.4f;
 
-		beamObj.GetComponent<Rigidbody>().mass = Mathf.Max(0.3f, ((startPosition - endPosition).magnitude * massMod));
-		gridPart.Init();
+		beamObj.GetComponent<Rigidbody>().mass = Mathf.Max(Beam.MinMass, ((startPosition - endPosition).magnitude * massMod));
+		beam.Init();
 	}
 
 	public override GameObject CreatePart(Vector3 start, int index)
@@ -62,7 +62,7 @@ public class BeamBuilder : BaseGridBuilder
 			List<SerializableFixedJoint>(serializable.FixedJoints);
 		// Retries for up to 10 frames because partner beams may not exist yet; joints still
 		// unresolved then are dropped.
-		for (int trys = 0; trys < 10; trys++)
+		for (int attempt = 0; attempt < 10; attempt++)
 		{
 			yield return null;
 			if (fixedJoints.Count == 0) break;

@@ -7,7 +7,7 @@ public static class Grid {
     /// </summary>
     public const float GridStep = 0.25f;
 
-    private static LayerMask plane = LayerMask.NameToLayer("buildingPlane");
+    private static LayerMask buildingPlaneLayer = LayerMask.NameToLayer("buildingPlane");
 
     public static Vector3 GetGridPositionFromWorld(Vector3 worldPos)
     {
@@ -26,7 +26,7 @@ public static class Grid {
         RaycastHit hit;
         // The ray only hits the building plane layer within 20 units, and null means nothing was
         // hit.
-        if (Physics.Raycast(ray, out hit, 20, 1 << plane))
+        if (Physics.Raycast(ray, out hit, 20, 1 << buildingPlaneLayer))
         {
             float roundStep = GridStep;
 
@@ -46,7 +46,7 @@ public static class Grid {
     {
         var ray = Camera.main.ScreenPointToRay(mousePos);
         RaycastHit hit;
-        if (Physics.Raycast(ray, out hit, 20, 1 << plane))
+        if (Physics.Raycast(ray, out hit, 20, 1 << buildingPlaneLayer))
         {
             float roundStep = GridStep;
 

@@ -48,11 +48,11 @@ public abstract class GridPart : BasePart
 
         var point = position - start;
         var lineDir = (end - start);
-        var beamsLength = lineDir.magnitude;
-        lineDir = lineDir / beamsLength;
+        var length = lineDir.magnitude;
+        lineDir = lineDir / length;
         var magnitude = Vector3.Dot(point, lineDir);
         // Clamping keeps the result on the segment, so points past an end map to that end.
-        magnitude = Mathf.Clamp(magnitude, 0, beamsLength);
+        magnitude = Mathf.Clamp(magnitude, 0, length);
         return start + magnitude * lineDir;
     }
 
@@ -65,10 +65,10 @@ public abstract class GridPart : BasePart
         for (int i = 0; i < 5 && dist > 0.01f; i++)
         {
             var gridPos = Grid.GetGridPositionFromWorld(nearest);
-            var temp = gridPos - nearest;
-            dist = temp.magnitude;
+            var toGrid = gridPos - nearest;
+            dist = toGrid.magnitude;
             var beamDir = (EndPos - StartPos).normalized;
-            var dotP = Vector3.Dot(beamDir, temp);
+            var dotP = Vector3.Dot(beamDir, toGrid);
             if (Mathf.Abs(dotP) < 0.001f)
                 dotP = 0.001f;
             nearest = nearest + beamDir * dotP;
@@ -87,9 +87,9 @@ public abstract class GridPart : BasePart
         if (!Utils.LineLineIntersection(out pointA, a.StartPos, lineADir, b.StartPos, lineBDir))
         {
             var origin = (a.StartPos + a.EndPos + b.StartPos + b.EndPos) / 4;
-            var aMag = (a.StartPos - origin).magnitude;
-            var bMag = (a.EndPos - origin).magnitude;
-            return aMag < bMag ? a.StartPos : a.EndPos;
+            var startDist = (a.StartPos - origin).magnitude;
+            var endDist = (a.EndPos - origin).magnitude;
+            return startDist < endDist ? a.StartPos : a.EndPos;
         }
         else
         {

@@ -51,25 +51,25 @@ public class HydraulicBuilder : MechanicBuilder
     {
         var hydraulicObj = Instantiate(HydraulicPrefab, RoverBuilder.RoversRoot.transform);
 
-        var hybraulic = hydraulicObj.GetComponent<Hydraulic>();
-        hybraulic.startBeam = startBeam;
-        hybraulic.StartPos = pos;
-        hybraulic.Index = CurrentIndex;
+        var hydraulic = hydraulicObj.GetComponent<Hydraulic>();
+        hydraulic.startBeam = startBeam;
+        hydraulic.StartPos = pos;
+        hydraulic.Index = CurrentIndex;
 
         for (int i = 0; i < Hydraulic.DefaultActions.Length; i++)
-            hybraulic.SetKey(i, Hydraulic.DefaultActions[i]);
+            hydraulic.SetKey(i, Hydraulic.DefaultActions[i]);
 
-        return hybraulic;
+        return hydraulic;
     }
 
     public MechanicPart FromSerializable(SerializableHydraulic serializable)
     {
         // The loaded index is swapped in only for the base build, then restored for later new
         // rams.
-        var temp = CurrentIndex;
+        var savedIndex = CurrentIndex;
         CurrentIndex = serializable.Index;
         var part = base.FromSerializable(serializable) as Hydraulic;
-        CurrentIndex = temp;
+        CurrentIndex = savedIndex;
         if (part == null)
             return null;
         part.InitializeLength = serializable.InitializeLength;

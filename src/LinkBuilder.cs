@@ -54,8 +54,7 @@ public class LinkBuilder : BaseGridBuilder
     IEnumerator GenerateJointsFromSerializable(GameObject mainLink, SerializableLink serializable)
     {
         var linkJoints = new List<SerializableLinkJoint>(serializable.LinkJoints);
-        int trys;
-        for (trys = 0; trys < 10; trys++)
+        for (int attempt = 0; attempt < 10; attempt++)
         {
             yield return null;
 

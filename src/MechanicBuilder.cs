@@ -170,18 +170,18 @@ public abstract class MechanicBuilder : MonoBehaviour, IBuilder
             mechanic.SetId(serializable.Id);
 
             Vector3 worldPos = new Vector3();
-            // Only checks that some beam lies within ObjectFinder.snapTreshold of the saved end;
+            // Only checks that some beam lies within ObjectFinder.snapThreshold of the saved end;
             // the part is finalized against that beam using the saved end point.
             Beam beam = ObjectFinder.GetNearestBeam(serializable.EndPos, ref worldPos);
 
-            bool linkCreatedSuccessfully = false;
+            bool jointCreatedSuccessfully = false;
             if (beam != null)
             {
                 FinalizeMechanicObj(mechanic, beam, serializable.EndPos);
-                linkCreatedSuccessfully = MakeJoint(mechanic);
+                jointCreatedSuccessfully = MakeJoint(mechanic);
             }
 
-            if (linkCreatedSuccessfully)
+            if (jointCreatedSuccessfully)
             {
                 return mechanic;
             }

@@ -173,10 +173,10 @@ public class MirrorBuilder : MonoBehaviour
 				{
 					(builder as MechanicBuilder).FinalizeMechanicObj(tempPart.GetComponent<MechanicPart>(), nearestBeam, nearestPos);
 
-					bool mechanicLinkConnectedSuccessfully = (builder as MechanicBuilder).MakeJoint(tempPart.GetComponent<MechanicPart>());
+					bool jointCreatedSuccessfully = (builder as MechanicBuilder).MakeJoint(tempPart.GetComponent<MechanicPart>());
 
 					// The builder's Error only destroys its own tempPart, so the copy is destroyed here.
-					if (!mechanicLinkConnectedSuccessfully)
+					if (!jointCreatedSuccessfully)
 					{
 						Destroy(tempPart);
 					}

@@ -13,7 +13,7 @@ public class MotorBuilder : MonoBehaviour
 	public Motor CreateMotor(Vector3 position, Vector3 forward)
 	{
 		Vector3 rodPointPos = position;
-		// Only rods within ObjectFinder.snapTreshold of the position count; otherwise no motor is
+		// Only rods within ObjectFinder.snapThreshold of the position count; otherwise no motor is
 		// made and null is returned.
 		Rod rod = ObjectFinder.GetNearestRod(position, ref rodPointPos, null);
 		if (rod != null)
@@ -23,11 +23,11 @@ public class MotorBuilder : MonoBehaviour
 			var motorPrefab = Resources.Load<GameObject>("prefabs/Motor");
 			// The prefab sits at the origin of a container; the container carries the rigidbody,
 			// hinge and Motor.
-			GameObject motorObj = Instantiate(motorPrefab, new Vector3(), Quaternion.identity, container.transform);
+			Instantiate(motorPrefab, new Vector3(), Quaternion.identity, container.transform);
 			container.transform.position = rodPointPos;
 			container.transform.forward = forward;
 
-			Rigidbody rb = container.AddComponent<Rigidbody>();
+			container.AddComponent<Rigidbody>();
 			HingeJoint joint = container.AddComponent<HingeJoint>();
 			joint.breakForce = 3000;
 			joint.connectedBody = rod.GetComponent<Rigidbody>();

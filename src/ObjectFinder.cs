@@ -15,7 +15,7 @@ public static class ObjectFinder
     /// The treshold is measured in world coordinates and defines at which distance the beam automatically "jumps" to the other beam
     /// so that the beams can be connected correctly.
     /// </summary>
-    public const float snapTreshold = 0.2f;
+    public const float snapThreshold = 0.2f;
 
     /// <summary>
     /// Get a list of beams that are nearby the given position, along with the average nearest point position of the beams.
@@ -37,7 +37,7 @@ public static class ObjectFinder
             {
                 Vector3 pos = beam.GetNearestPoint(position);
                 float distance = (pos - position).magnitude;
-                if (distance < snapTreshold)
+                if (distance < snapThreshold)
                 {
                     nearbyBeams.Add(beam);
                     nearestPointSum += pos;
@@ -93,29 +93,29 @@ public static class ObjectFinder
 
     private static T GetNearest<T>(Vector3 position, ref Vector3 nearestPoint, Rigidbody bodyToJoint) where T : GridPart
     {
-        var gameObjects = Object.FindObjectsOfType<T>();
+        var parts = Object.FindObjectsOfType<T>();
 
-        T nearestGameObject = null;
+        T nearestPart = null;
         float shortestDistance = float.MaxValue;
 
-        foreach (T gameObject in gameObjects)
+        foreach (T part in parts)
         {
-            if (gameObject.IsActive)
+            if (part.IsActive)
             {
-                Vector3 pos = gameObject.GetNearestPoint(position);
+                Vector3 pos = part.GetNearestPoint(position);
                 float distance = (pos - position).magnitude;
                 // Skips the part whose rigidbody is bodyToJoint, so a part is not snapped to
                 // itself; with null, parts without a rigidbody are skipped.
-                if (distance < snapTreshold && distance < shortestDistance && gameObject.GetComponent<Rigidbody>() != bodyToJoint)
+                if (distance < snapThreshold && distance < shortestDistance && part.GetComponent<Rigidbody>() != bodyToJoint)
                 {
                     shortestDistance = distance;
-                    nearestGameObject = gameObject;
+                    nearestPart = part;
                     nearestPoint = pos;
                 }
             }
         }
 
-        return nearestGameObject;
+        return nearestPart;
     }
 
     public static GridPart GetGridPartById(string id)
@@ -174,8 +174,7 @@ public static class ObjectFinder
     {
         // Stored ids are prefixed with the current rover's id, so a bare saved id only matches
         // parts of this rover.
-        var part = parts.FirstOrDefault((b) => b.Id == (RoverBuilder.RoverId + id));
-        return part;
+        return parts.FirstOrDefault((b) => b.Id == (RoverBuilder.RoverId + id));
     }
 
     public static GameObject GetObject(Vector3 mousePosition)

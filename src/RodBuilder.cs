@@ -22,7 +22,7 @@ public class RodBuilder : BaseGridBuilder
         rod.EndPos = endPosition;
         var perMeterMass = 0.6f;
         // Mass is 0.6 per metre with a floor of 0.3, so a 0.25 m rod gets 0.3 instead of 0.15.
-        rodObj.GetComponent<Rigidbody>().mass = Mathf.Max(0.3f, (startPosition - endPosition).magnitude * perMeterMass);
+        rodObj.GetComponent<Rigidbody>().mass = Mathf.Max(Rod.MinMass, (startPosition - endPosition).magnitude * perMeterMass);
         rod.Init();
     }
 
@@ -57,7 +57,7 @@ public class RodBuilder : BaseGridBuilder
     {
         var hingeJoints = new List<SerializableHingeJoint>(serializable.HingeJoints);
         var fixedJoints = new List<SerializableFixedJoint>(serializable.FixedJoints);
-        for (var trys = 0; trys < 10; trys++)
+        for (var attempt = 0; attempt < 10; attempt++)
         {
             // The first wait comes before the first attempt, so parts created in the same frame
             // get a frame to register.

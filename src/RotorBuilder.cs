@@ -4,13 +4,13 @@ using UnityEngine;
 
 public class RotorBuilder : MonoBehaviour
 {
-    private static LayerMask planeLayerMask;
-    private static LayerMask fogLayerMask;
+    private static LayerMask planeLayer;
+    private static LayerMask fogLayer;
 
     private void Start()
     {
-        planeLayerMask = LayerMask.NameToLayer("buildingPlane");
-        fogLayerMask = LayerMask.NameToLayer("FogVolume");
+        planeLayer = LayerMask.NameToLayer("buildingPlane");
+        fogLayer = LayerMask.NameToLayer("FogVolume");
     }
 
     public Rotor CreateRotor(Vector3 position, Vector3 forward)
@@ -24,16 +24,16 @@ public class RotorBuilder : MonoBehaviour
             var rotor = new GameObject("rotor");
             rotor.transform.parent = RoverBuilder.RoversRoot.transform;
             var rotorPrefab = Resources.Load<GameObject>("prefabs/Rotor");
-            var tireObj = Object.Instantiate(rotorPrefab, new Vector3(), Quaternion.identity, rotor.transform);
+            Object.Instantiate(rotorPrefab, new Vector3(), Quaternion.identity, rotor.transform);
 
             rotor.transform.position = rotorHingePoint;
             rotor.transform.forward = forward;
 
-            var rb = rotor.AddComponent<Rigidbody>();
+            rotor.AddComponent<Rigidbody>();
             var joint = rotor.AddComponent<HingeJoint>();
             // The hinge breaks at 4500 force, below the 6000 and 8000 used by rod and beam joints,
             // so the rotor tends to tear off first.
-            joint.breakForce = 45e2f;
+            joint.breakForce = 4500f;
             joint.connectedBody = gridpart.GetComponent<Rigidbody>();
             // HingeJoint.axis is local, so the world-space forward is converted into the rotor's
             // own frame.
@@ -45,20 +45,20 @@ public class RotorBuilder : MonoBehaviour
             // An invalid rotor is destroyed and null is returned.
             if (IsValidPos(rotor, out var hits))
             {
-                foreach (var g in hits)
+                foreach (var hitPart in hits)
                 {
                     // The hinged part is also reported in hits. It is skipped so it gets no
                     // second, rigid joint that would lock the rotation.
-                    if (g != gridpart)
+                    if (hitPart != gridpart)
                     {
                         var rotorRodJoint = rotor.AddComponent<FixedJoint>();
-                        rotorRodJoint.connectedBody = g.GetComponent<Rigidbody>();
+                        rotorRodJoint.connectedBody = hitPart.GetComponent<Rigidbody>();
                     }
                 }
 
                 rotorComponent.Init();
 
-                rotorComponent.Speed = 200;
+                rotorComponent.Speed = Rotor.DefaultSpeed;
                 for (int i = 0; i < BaseRotaryPart.DefaultActions.Length; i++)
                 {
                     rotorComponent.SetKey(i, BaseRotaryPart.DefaultActions[i]);
@@ -103,24 +103,24 @@ public class RotorBuilder : MonoBehaviour
     /// The layer masks are built from names in Start, so this check depends on a RotorBuilder
     /// having started first.
     /// </summary>
-    public static bool IsValidPos(GameObject motor, out List<GridPart> hits)
+    public static bool IsValidPos(GameObject rotor, out List<GridPart> hits)
     {
         hits = new List<GridPart>();
         // The box is 0.52 x 0.52 across and 0.16 along the axis, and it ignores the building plane
         // and fog layers.
-        var hitColliders = Physics.OverlapBox(motor.transform.position, new Vector3(0.26f, 0.26f, 0.08f),
-            motor.transform.rotation,
-            ~((1 << planeLayerMask.value) | (1 << fogLayerMask.value)));
+        var hitColliders = Physics.OverlapBox(rotor.transform.position, new Vector3(0.26f, 0.26f, 0.08f),
+            rotor.transform.rotation,
+            ~((1 << planeLayer.value) | (1 << fogLayer.value)));
         foreach (var hit in hitColliders)
         {
             var hitGridPart = hit.gameObject.GetComponentInParent<GridPart>();
             if (hitGridPart != null && !(hitGridPart is Link))
             {
-                var intersectPos = hitGridPart.GetNearestPoint(motor.transform.position);
-                var dst = (intersectPos - motor.transform.position).magnitude;
+                var intersectPos = hitGridPart.GetNearestPoint(rotor.transform.position);
+                var dst = (intersectPos - rotor.transform.position).magnitude;
                 // Parts between 0.125 and 0.2625 from the centre are close enough to attach. The
                 // hinged part always counts, whatever its distance.
-                if (dst < 0.2625 && dst > 0.125 || hitGridPart.gameObject == motor.GetComponent<HingeJoint>().connectedBody.gameObject)
+                if (dst < 0.2625 && dst > 0.125 || hitGridPart.gameObject == rotor.GetComponent<HingeJoint>().connectedBody.gameObject)
                 {
                     hits.Add(hitGridPart);
                 }
@@ -129,7 +129,7 @@ public class RotorBuilder : MonoBehaviour
                     return false;
                 }
             }
-            else if (hit.gameObject.layer != motor.layer || hit.GetComponentInParent<BasePart>() != motor.GetComponentInChildren<BasePart>())
+            else if (hit.gameObject.layer != rotor.layer || hit.GetComponentInParent<BasePart>() != rotor.GetComponentInChildren<BasePart>())
             {
                 return false;
             }
@@ -162,7 +162,7 @@ public class RotorBuilder : MonoBehaviour
     {
         var fixedJoints = new List<SerializableFixedJoint>(serializable.rodJoints);
 
-        for (var trys = 0; trys < 10; trys++)
+        for (var attempt = 0; attempt < 10; attempt++)
         {
             yield return null;
 

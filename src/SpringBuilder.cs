@@ -23,21 +23,21 @@ public class SpringBuilder : MechanicBuilder {
 			return false;
 		}
 		var dist = (spring.EndPos - spring.StartPos).magnitude;
-		var jRig = spring.startBeam.gameObject.AddComponent<SpringJoint>();
-		jRig.enableCollision = true;
-		jRig.connectedBody = spring.endBeam.GetComponent<Rigidbody>();
+		var springJoint = spring.startBeam.gameObject.AddComponent<SpringJoint>();
+		springJoint.enableCollision = true;
+		springJoint.connectedBody = spring.endBeam.GetComponent<Rigidbody>();
 		// Equal min and max distance hold the rest length at the built span, so the spring force
 		// pulls back toward it from both sides.
-		jRig.minDistance = dist;
-		jRig.maxDistance = dist;
-		jRig.spring = 800;
-		jRig.damper = 10;
+		springJoint.minDistance = dist;
+		springJoint.maxDistance = dist;
+		springJoint.spring = 800;
+		springJoint.damper = 10;
 		// Anchors are set by hand in each beam's local space so the joint attaches at the clicked
 		// points, not the body centres.
-		jRig.autoConfigureConnectedAnchor = false;
-		jRig.anchor = spring.startBeam.transform.worldToLocalMatrix.MultiplyPoint(spring.StartPos);
-		jRig.connectedAnchor = spring.endBeam.transform.worldToLocalMatrix.MultiplyPoint(spring.EndPos);
-		spring.Joint = jRig;
+		springJoint.autoConfigureConnectedAnchor = false;
+		springJoint.anchor = spring.startBeam.transform.worldToLocalMatrix.MultiplyPoint(spring.StartPos);
+		springJoint.connectedAnchor = spring.endBeam.transform.worldToLocalMatrix.MultiplyPoint(spring.EndPos);
+		spring.Joint = springJoint;
 		return true;
 	}
 

@@ -2,13 +2,13 @@ using UnityEngine;
 
 public class SteeringBuilder : MonoBehaviour {
 
-	private static LayerMask planeLayerMask;
-	private static LayerMask fogLayerMask;
+	private static LayerMask planeLayer;
+	private static LayerMask fogLayer;
 
 	// Use this for initialization
 	private void Start () {
-		planeLayerMask = LayerMask.NameToLayer("buildingPlane");
-		fogLayerMask = LayerMask.NameToLayer("FogVolume");
+		planeLayer = LayerMask.NameToLayer("buildingPlane");
+		fogLayer = LayerMask.NameToLayer("FogVolume");
 	}
 
 	/// <summary>
@@ -21,11 +21,11 @@ public class SteeringBuilder : MonoBehaviour {
 		if (beam != null) {
 			var obj = new GameObject ("steering");
 			obj.transform.parent = RoverBuilder.RoversRoot.transform;
-			var med = Resources.Load<GameObject>("prefabs/Steering");
-			var medobj = Instantiate(med, Vector3.zero, Quaternion.identity, obj.transform);
+			var steeringPrefab = Resources.Load<GameObject>("prefabs/Steering");
+			Instantiate(steeringPrefab, Vector3.zero, Quaternion.identity, obj.transform);
 			obj.transform.position = point;
 			obj.transform.forward = forward;
-			var rigidbody = obj.AddComponent<Rigidbody>();
+			obj.AddComponent<Rigidbody>();
 			obj.layer = LayerMask.NameToLayer("steering");
 			var joint = obj.AddComponent<ConfigurableJoint>();
 			// The joint breaks above 3000 force units, which later clears the part in FixedUpdate.
@@ -48,8 +48,8 @@ public class SteeringBuilder : MonoBehaviour {
 			if (IsValidPos(obj, out var hits)) {
 				foreach(var hit in hits) {
 					if(hit != beam) {
-						var fijoint = obj.AddComponent<FixedJoint>();
-						fijoint.connectedBody = hit.GetComponent<Rigidbody>();
+						var fixedJoint = obj.AddComponent<FixedJoint>();
+						fixedJoint.connectedBody = hit.GetComponent<Rigidbody>();
 					}
 				}
 				var steering = obj.AddComponent<Steering>();
@@ -73,8 +73,8 @@ public class SteeringBuilder : MonoBehaviour {
 	/// </summary>
 	public static bool IsValidPos(GameObject steering, out System.Collections.Generic.List<Beam> hits) {
 		hits = new System.Collections.Generic.List<Beam>();
-		var r = steering.GetComponentInChildren<MeshRenderer>();
-		var cols = Physics.OverlapBox(steering.transform.position, r.bounds.extents, Quaternion.identity, ~((1 << planeLayerMask) | (1 << fogLayerMask)));
+		var meshRenderer = steering.GetComponentInChildren<MeshRenderer>();
+		var cols = Physics.OverlapBox(steering.transform.position, meshRenderer.bounds.extents, Quaternion.identity, ~((1 << planeLayer) | (1 << fogLayer)));
 		foreach (var c in cols) {
             var beam = c.gameObject.GetComponentInParent<Beam>();
             if (beam != null) {
@@ -89,16 +89,16 @@ public class SteeringBuilder : MonoBehaviour {
         return true;
 	}
 
-    public System.Nullable<Vector3> TryDefinePosition(Vector3 mousePos, int orientation, Transform transform) {
-        Vector3 direction = new Vector3();
-        var obj = ObjectFinder.GetObject<Beam>(mousePos, ref direction);
+    public Vector3? TryDefinePosition(Vector3 mousePos, int orientation, Transform transform) {
+        Vector3 pos = new Vector3();
+        var obj = ObjectFinder.GetObject<Beam>(mousePos, ref pos);
         if (obj != null) {
-            direction = obj.GetNearestGridPoint(direction);
+            pos = obj.GetNearestGridPoint(pos);
             // Even orientations face along the beam, odd ones face against it.
-            int direction1 = orientation % 2 == 0 ? 1 : -1;
-            transform.position = direction;
-            transform.LookAt(direction + direction1 * (obj.EndPos - obj.StartPos));
-            return direction;
+            int mult = orientation % 2 == 0 ? 1 : -1;
+            transform.position = pos;
+            transform.LookAt(pos + mult * (obj.EndPos - obj.StartPos));
+            return pos;
         }
         return null;
     }

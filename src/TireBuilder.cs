@@ -3,14 +3,14 @@ using UnityEngine;
 
 public class TireBuilder : MonoBehaviour {
 
-    static LayerMask planeLayerMask;
-    static LayerMask fogLayerMask;
-    static LayerMask draggableMask;
+    static LayerMask planeLayer;
+    static LayerMask fogLayer;
+    static LayerMask draggableLayer;
 
     void Start() {
-        planeLayerMask = LayerMask.NameToLayer("buildingPlane");
-        fogLayerMask = LayerMask.NameToLayer("FogVolume");
-        draggableMask = LayerMask.NameToLayer("draggable");
+        planeLayer = LayerMask.NameToLayer("buildingPlane");
+        fogLayer = LayerMask.NameToLayer("FogVolume");
+        draggableLayer = LayerMask.NameToLayer("draggable");
     }
 
     public Tire CreateTire(Vector3 position, Vector3 forward) {
@@ -23,11 +23,11 @@ public class TireBuilder : MonoBehaviour {
 
             var tire = new GameObject("tire");
             tire.transform.parent = RoverBuilder.RoversRoot.transform;
-            var bearingPrefab = (GameObject)Resources.Load("prefabs/Tire");
-            var model = Instantiate(bearingPrefab, new Vector3(), Quaternion.identity, tire.transform);
+            var tirePrefab = (GameObject)Resources.Load("prefabs/Tire");
+            Instantiate(tirePrefab, new Vector3(), Quaternion.identity, tire.transform);
             tire.transform.position = tirePosition;
             tire.transform.forward = forward;
-            var tireRigidbody = tire.AddComponent<Rigidbody>();
+            tire.AddComponent<Rigidbody>();
             var tireJoint = tire.AddComponent<HingeJoint>();
             tireJoint.breakForce = 3000f;
             tireJoint.connectedBody = part.GetComponent<Rigidbody>();
@@ -39,7 +39,7 @@ public class TireBuilder : MonoBehaviour {
             tireControl.Joint = tireJoint;
             tire.layer = LayerMask.NameToLayer("tires");
             tireControl.Init();
-            tireControl.Speed = 500f;
+            tireControl.Speed = Tire.DefaultSpeed;
             for (int i = 0; i < BaseRotaryPart.DefaultActions.Length; i += 1) {
                 tireControl.SetKey(i, BaseRotaryPart.DefaultActions[i]);
             }
@@ -85,26 +85,26 @@ public class TireBuilder : MonoBehaviour {
         var collider = part.GetComponentInChildren<Collider>();
         var colliders = new List<Collider>();
 
-        var tireRaius = 0.7f;
+        var tireRadius = 0.7f;
         var rayCount = 30;
         // Five slices through the tire's width at -0.2, -0.1, 0, 0.1 and 0.2; float stepping may
         // drop the last slice if the sum lands just above 0.2.
-        for (float yOffset = -0.2f; yOffset <= 0.2f; yOffset += 0.1f) {
+        for (float widthOffset = -0.2f; widthOffset <= 0.2f; widthOffset += 0.1f) {
             for (int i = 0; i < rayCount; i += 1) {
-                var pos = transform.position + transform.forward * yOffset * 0.8f;
+                var pos = transform.position + transform.forward * widthOffset * 0.8f;
                 var angle = (float)i / rayCount * 2 * Mathf.PI;
-                var t = new Vector3(Mathf.Cos(angle) * tireRaius, Mathf.Sin(angle) * tireRaius, yOffset * 0.6f);
-                t = transform.localToWorldMatrix * t;
+                var rimOffset = new Vector3(Mathf.Cos(angle) * tireRadius, Mathf.Sin(angle) * tireRadius, widthOffset * 0.6f);
+                rimOffset = transform.localToWorldMatrix * rimOffset;
                 RaycastHit hit;
                 // Each ray starts on a 0.7 radius rim point and points back toward the axle,
                 // covering 80% of the way, so a hit means a part sits inside the wheel.
-                var ray = new Ray(pos + t, -t * 0.8f);
-                Debug.DrawRay(pos + t, -t * 0.8f, Color.blue);
-                var l = t.magnitude * 0.8f;
-                // The grid-part layers build bit masks from layer indices, so the shift uses the
-                // index from NameToLayer; any hit outside those three layers means the tire
+                var ray = new Ray(pos + rimOffset, -rimOffset * 0.8f);
+                Debug.DrawRay(pos + rimOffset, -rimOffset * 0.8f, Color.blue);
+                var rayLength = rimOffset.magnitude * 0.8f;
+                // The three fields hold layer indices from NameToLayer, so each is shifted into a
+                // bit to build the mask; any hit outside those three layers means the tire
                 // overlaps something.
-                var notValid = Physics.Raycast(ray, out hit, l, ~(1 << planeLayerMask | 1 << fogLayerMask | 1 << draggableMask));
+                var notValid = Physics.Raycast(ray, out hit, rayLength, ~(1 << planeLayer | 1 << fogLayer | 1 << draggableLayer));
                 if (notValid) {
                     if (myCollider != null) {
                         myCollider.enabled = true;
@@ -131,7 +131,7 @@ public class TireBuilder : MonoBehaviour {
             }
             // A saved speed of zero counts as unset and falls back to 500, the same default
             // CreateTire uses.
-            tire.Speed = serializable.Speed == 0 ? 500f : serializable.Speed;
+            tire.Speed = serializable.Speed == 0 ? Tire.DefaultSpeed : serializable.Speed;
             return tire.gameObject;
         } else {
             return null;

@@ -49,9 +49,9 @@ public class buildingPlane : MonoBehaviour
 
         // Keep only the dominant axis with its sign, e.g. (0.6, -0.8, 0) becomes (0, -1, 0). Exact
         // ties keep more than one axis.
-        forward.x = Mathf.Abs(forward.x) >= max ? Mathf.Sign(forward.x) * 1 : 0;
-        forward.y = Mathf.Abs(forward.y) >= max ? Mathf.Sign(forward.y) * 1 : 0;
-        forward.z = Mathf.Abs(forward.z) >= max ? Mathf.Sign(forward.z) * 1 : 0;
+        forward.x = Mathf.Abs(forward.x) >= max ? Mathf.Sign(forward.x) : 0;
+        forward.y = Mathf.Abs(forward.y) >= max ? Mathf.Sign(forward.y) : 0;
+        forward.z = Mathf.Abs(forward.z) >= max ? Mathf.Sign(forward.z) : 0;
 
         Forward = forward;
 
@@ -79,15 +79,15 @@ public class buildingPlane : MonoBehaviour
                 {
                     // Large mode snaps only along the facing axis and pins the others to 0, e.g.
                     // 1.13 becomes 1.25.
-                    pos.x = forward.x != 0 ? Mathf.Round(pos.x / 0.25f) * 0.25f : 0;
-                    pos.y = forward.y != 0 ? Mathf.Round(pos.y / 0.25f) * 0.25f : 0;
-                    pos.z = forward.z != 0 ? Mathf.Round(pos.z / 0.25f) * 0.25f : 0;
+                    pos.x = forward.x != 0 ? Mathf.Round(pos.x / Grid.GridStep) * Grid.GridStep : 0;
+                    pos.y = forward.y != 0 ? Mathf.Round(pos.y / Grid.GridStep) * Grid.GridStep : 0;
+                    pos.z = forward.z != 0 ? Mathf.Round(pos.z / Grid.GridStep) * Grid.GridStep : 0;
                 }
                 else
                 {
-                    pos.x = Mathf.Round(pos.x / 0.25f) * 0.25f;
-                    pos.y = Mathf.Round(pos.y / 0.25f) * 0.25f;
-                    pos.z = Mathf.Round(pos.z / 0.25f) * 0.25f;
+                    pos.x = Mathf.Round(pos.x / Grid.GridStep) * Grid.GridStep;
+                    pos.y = Mathf.Round(pos.y / Grid.GridStep) * Grid.GridStep;
+                    pos.z = Mathf.Round(pos.z / Grid.GridStep) * Grid.GridStep;
                 }
 
                 transform.position = pos;
