@@ -74,7 +74,7 @@ public abstract class BasePart : MonoBehaviour
 			do
 			{
 				id = Guid.NewGuid().ToString();
-			} while (usedGuis.Contains(id));
+			} while (usedGuids.Contains(id));
 			SetId(id);
 		}
 	}
@@ -86,7 +86,7 @@ public abstract class BasePart : MonoBehaviour
 		// Strips everything up to and including "rover:" so OwnId stays without the rover prefix,
 		// while Id gets RoverBuilder.RoverId prepended.
 		if (OwnId.Contains("rover:")) OwnId = OwnId.Substring(OwnId.IndexOf("rover:") + 6); 
-		usedGuis.Add(id);
+		usedGuids.Add(id);
 		Id = RoverBuilder.RoverId + id;
 	}
 
@@ -101,9 +101,9 @@ public abstract class BasePart : MonoBehaviour
 		{
 			// Pulses between 0 and 0.5 about five times a second, added on top of the colours
 			// saved by Init.
-			var col = Mathf.Cos(Time.time * 10) * 0.25f + 0.25f;
+			var brightness = Mathf.Cos(Time.time * 10) * 0.25f + 0.25f;
 
-			SetAdditiveColor(new Color(col, col, col));
+			SetAdditiveColor(new Color(brightness, brightness, brightness));
 		}
 		else
 		{
@@ -118,7 +118,7 @@ public abstract class BasePart : MonoBehaviour
 				_renderer.materials[i].color = new Color(materialColors[i].r + col.r, materialColors[i].g + col.g, materialColors[i].b + col.b);
 	}
 
-	private static HashSet<string> usedGuis = new HashSet<string>();
+	private static HashSet<string> usedGuids = new HashSet<string>();
 
 	public virtual void OnDeletedByUser() {
 
@@ -138,13 +138,13 @@ public abstract class BasePart : MonoBehaviour
 			rb.isKinematic = !value;
 			rb.detectCollisions = value;
 		}
-		var rend = GetComponentsInChildren<Renderer>();
-		foreach(var renderer in rend)
+		var renderers = GetComponentsInChildren<Renderer>();
+		foreach(var renderer in renderers)
 		{
 			renderer.enabled = value;
 		}
-		var col = GetComponentsInChildren<Collider>();
-		foreach(var collider in col)
+		var colliders = GetComponentsInChildren<Collider>();
+		foreach(var collider in colliders)
 		{
 			collider.enabled = value;
 		}

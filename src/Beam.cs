@@ -47,12 +47,12 @@ public class Beam : GridPart
 			Vector3 intersection;
 			var isCross = Utils.LineLineIntersection(out intersection, StartPos, EndPos - StartPos, beam.StartPos, beam.EndPos - beam.StartPos);
 			var length = (EndPos - StartPos).magnitude;
-			var pos = Vector3.Dot(EndPos - StartPos, intersection - StartPos) / length;
+			var distAlong = Vector3.Dot(EndPos - StartPos, intersection - StartPos) / length;
 			// The steering joint is added only when this beam does not cross the steering beam
 			// within its own length.
-			if (!isCross || pos > length || pos < 0){
-				var newj = steering.gameObject.AddComponent<FixedJoint>();
-				newj.connectedBody = GetComponent<Rigidbody>();
+			if (!isCross || distAlong > length || distAlong < 0){
+				var joint = steering.gameObject.AddComponent<FixedJoint>();
+				joint.connectedBody = GetComponent<Rigidbody>();
 				success = true;
 			}
 		}

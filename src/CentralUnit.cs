@@ -111,11 +111,11 @@ public class CentralUnit : BasePart
         }
         // Parts are added before recursing so deeper calls already see them as visited.
         connections.AddRange(localConnections);
-        foreach (var o in localConnections)
+        foreach (var part in localConnections)
         {
-            if (o.gameObject != obj)
+            if (part.gameObject != obj)
             {
-                DoFindConnections(o.gameObject, connections, allJoints, allMechanicParts, allBearings);
+                DoFindConnections(part.gameObject, connections, allJoints, allMechanicParts, allBearings);
             }
         }
     }
@@ -143,12 +143,12 @@ public class CentralUnit : BasePart
 
     public void Remove()
     {
-        var objs = FindConnections();
-        foreach (var obj in objs)
+        var parts = FindConnections();
+        foreach (var part in parts)
         {
             // Removes every part reached through joints, including parts that other vehicles
             // share.
-            Destroy(obj.gameObject);
+            Destroy(part.gameObject);
         }
         Destroy(gameObject);
     }

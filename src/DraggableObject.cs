@@ -32,7 +32,7 @@ public class DraggableObject: MonoBehaviour
     public DraggableTypes DraggableType;
 
     bool valid;
-    EventSystem eventHandler;
+    EventSystem eventSystem;
 
     void Start ()
     {
@@ -42,7 +42,7 @@ public class DraggableObject: MonoBehaviour
         {
             planeRenderer = plane.GetComponentInChildren<Renderer>();
         }
-        eventHandler = FindObjectOfType<EventSystem>();
+        eventSystem = FindObjectOfType<EventSystem>();
 
         // The colour is saved so that the invalid red tint can be undone later.
         mainMaterial = GetComponentInChildren<Renderer>().material;
@@ -53,7 +53,7 @@ public class DraggableObject: MonoBehaviour
     void Update ()
     {
         Vector3 dragPos = SetDraggableTransform(Input.mousePosition);
-        if (!eventHandler.IsPointerOverGameObject())
+        if (!eventSystem.IsPointerOverGameObject())
         {
             // The model is hidden when added and only shown once the pointer leaves the UI.
             GetComponentInChildren<Renderer>().enabled = true;
@@ -109,11 +109,10 @@ public class DraggableObject: MonoBehaviour
                 var position = dragPos;
                 var part = ObjectFinder.GetNearestGridPart(dragPos, ref position);
 
-                // This local valid only sets the tint; the field that gates building is set in
-                // SetDraggableTransform.
-                var valid = TireBuilder.IsValidPos(part, transform);
+                // This check only sets the tint; building is gated by valid, set in SetDraggableTransform.
+                var isValidTirePos = TireBuilder.IsValidPos(part, transform);
 
-                if (!valid)
+                if (!isValidTirePos)
                 {
                     mainMaterial.color = new Color(1, 0.3f, 0.3f);
                 }
@@ -185,8 +184,8 @@ public class DraggableObject: MonoBehaviour
     /// </summary>
     public void AddModel(string name)
     {
-        GameObject objRef = Resources.Load<GameObject>(string.Format("prefabs/{0}", name));
-        var obj = Instantiate(objRef, transform);
+        GameObject prefab = Resources.Load<GameObject>(string.Format("prefabs/{0}", name));
+        var obj = Instantiate(prefab, transform);
         obj.transform.localPosition = new Vector3();
         var colliders = obj.GetComponentsInChildren<Collider>();
         foreach (var c in colliders)

@@ -35,7 +35,7 @@ public class Link : GridPart
         {
             // Any connected body without a Beam is saved as a link, and the connected body must
             // have a GridPart.
-            string type = j.connectedBody.GetComponent<Beam>() != null ? "beam" : "link";
+            string type = j.connectedBody.GetComponent<Beam>() != null ? SerializableLinkJoint.BeamLinkType : SerializableLinkJoint.LinkLinkType;
             jointList.Add(new SerializableLinkJoint(OwnId, j.connectedBody.GetComponent<GridPart>().OwnId, j.breakForce, type));
         }
         return new SerializableLink(OwnId, StartPos, EndPos, Index, jointList.ToArray());

@@ -4,11 +4,7 @@ using UnityEngine;
 public class Rotor : BaseRotaryPart
 {
     public float Force = 2e4f;
-    /// <summary>
-    /// The new keyword hides the base constant, so code that reads it through BaseRotaryPart sees
-    /// the base value, not 200.
-    /// </summary>
-    public new const float DefaultSpeed = 200;
+    public const float DefaultSpeed = 200;
 
     protected override float GetForce()
     {
@@ -29,13 +25,13 @@ public class Rotor : BaseRotaryPart
                     Joint.useMotor = true;
                     // The first action key has priority when both keys are held, and releasing
                     // both sets the target velocity to 0 so the joint brakes rather than coasting.
-                    if (Input.GetKey(GetActionKey(0)))
+                    if (Input.GetKey(GetActionKey(ForwardAction)))
                     {
                         motor.targetVelocity = GetTargetVelocity(-1);
                         Joint.motor = motor;
                         RoverSoundEffects.Instance.PlayMotor();
                     }
-                    else if (Input.GetKey(GetActionKey(1)))
+                    else if (Input.GetKey(GetActionKey(BackwardAction)))
                     {
                         motor.targetVelocity = GetTargetVelocity(1);
                         Joint.motor = motor;

@@ -52,11 +52,11 @@ public class Spring : MechanicPart {
 
 			var segmentLength = 0.1f;
 			int count = Mathf.FloorToInt(scale / segmentLength);
-			var iteration = Vector3.forward * segmentLength;
-			var spring = Resources.Load<GameObject>("prefabs/SpringPart");
+			var segmentStep = Vector3.forward * segmentLength;
+			var segmentPrefab = Resources.Load<GameObject>("prefabs/SpringPart");
 			for (int i = 0; i < count; i++) {
-				var position = (i - count / 2f) * iteration;
-				var seg = Instantiate(spring, position, Quaternion.identity, Springs.transform);
+				var position = (i - count / 2f) * segmentStep;
+				var seg = Instantiate(segmentPrefab, position, Quaternion.identity, Springs.transform);
 				seg.transform.localRotation = Quaternion.identity;
 				seg.transform.localPosition = position;
 			}

@@ -17,10 +17,10 @@ public class Steering : BasePart {
 	// Use this for initialization
 	void Start () {
 		Init();
-		var gObj = GetComponentInChildren<MeshRenderer>().gameObject;
+		var model = GetComponentInChildren<MeshRenderer>().gameObject;
 		gears = new List<Transform>();
-		gears.Add(gObj.transform.Find("Gear1"));
-		gears.Add(gObj.transform.Find("Gear2"));
+		gears.Add(model.transform.Find("Gear1"));
+		gears.Add(model.transform.Find("Gear2"));
 	}
 
 	private void RotateGears(float dir) {

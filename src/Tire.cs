@@ -16,13 +16,13 @@ public class Tire : BaseRotaryPart {
 			// others have their motor turned off.
 			if (GameHandler.Instance.CurrentRover != null && ConnectedCU == GameHandler.Instance.CurrentRover.ConnectionUid && !BuildingMode) {
 				if (IsMotored && Joint != null) {
-					if (UnityEngine.Input.GetKey(GetActionKey(0))) {
+					if (UnityEngine.Input.GetKey(GetActionKey(ForwardAction))) {
 						motor.targetVelocity = GetTargetVelocity(-1);
 						Joint.motor = motor;
 						Joint.useMotor = true;
 						RoverSoundEffects.Instance.PlayMotor();
 					}
-					else if (UnityEngine.Input.GetKey(GetActionKey(1))) {
+					else if (UnityEngine.Input.GetKey(GetActionKey(BackwardAction))) {
 						motor.targetVelocity = GetTargetVelocity(1);
 						Joint.motor = motor;
 						Joint.useMotor = true;
