@@ -9,7 +9,7 @@ public class camera : MonoBehaviour
     public Vector3 TargetPosition { get; private set; }
 
     private GameHandler gameHandler;
-    private Vector3 tempMousePos;
+    private Vector3 previousMousePos;
 
     private Quaternion buildRotation;
     private Quaternion driveRotation;
@@ -91,7 +91,7 @@ public class camera : MonoBehaviour
 
         // Stored only after both branches have read it, so next frame's mouse deltas span exactly
         // one frame.
-        tempMousePos = Input.mousePosition;
+        previousMousePos = Input.mousePosition;
         _previousTarget = TargetPosition;
     }
 
@@ -105,14 +105,14 @@ public class camera : MonoBehaviour
         var probeSize = 0.35f;
         if (Physics.CheckSphere(pos, probeSize, ~roverLayers))
         {
-            var camToRover = pos - TargetPosition;
+            var targetToCamera = pos - TargetPosition;
             RaycastHit hit;
             // The ray runs probeSize past pos so obstacles just behind pos are caught.
-            if (Physics.Raycast(new Ray(TargetPosition, camToRover), out hit, Mathf.Max(0f,camToRover.magnitude + probeSize), ~roverLayers))
+            if (Physics.Raycast(new Ray(TargetPosition, targetToCamera), out hit, Mathf.Max(0f,targetToCamera.magnitude + probeSize), ~roverLayers))
             {
-                Vector3 newPos = hit.point - TargetPosition;
-                newPos = (Mathf.Max(0.01f, newPos.magnitude - probeSize) / newPos.magnitude) * newPos;
-                transform.position = newPos.magnitude<camToRover.magnitude ? TargetPosition + newPos : pos;
+                Vector3 hitOffset = hit.point - TargetPosition;
+                hitOffset = (Mathf.Max(0.01f, hitOffset.magnitude - probeSize) / hitOffset.magnitude) * hitOffset;
+                transform.position = hitOffset.magnitude<targetToCamera.magnitude ? TargetPosition + hitOffset : pos;
             }
             else
             {
@@ -133,15 +133,15 @@ public class camera : MonoBehaviour
     {
         if (Input.GetMouseButton(2))
         {
-            Vector3 newRot = Input.mousePosition - tempMousePos;
-            var rotScale = newRot.magnitude * 0.5f;
-            newRot.Normalize();
-            newRot.x = newRot.x * newRot.x * Mathf.Sign(newRot.x) * rotScale;
-            newRot.y = newRot.y * newRot.y * Mathf.Sign(newRot.y) * rotScale;
+            Vector3 dragDelta = Input.mousePosition - previousMousePos;
+            var rotScale = dragDelta.magnitude * 0.5f;
+            dragDelta.Normalize();
+            dragDelta.x = dragDelta.x * dragDelta.x * Mathf.Sign(dragDelta.x) * rotScale;
+            dragDelta.y = dragDelta.y * dragDelta.y * Mathf.Sign(dragDelta.y) * rotScale;
             // Yaw goes through Euler angles about world up; pitch is post-multiplied, so it turns
             // about the camera's own right axis.
-            rotation = Quaternion.Euler(rotation.eulerAngles + Vector3.up * newRot.x);
-            rotation = rotation * Quaternion.Euler(-Vector3.right * newRot.y);
+            rotation = Quaternion.Euler(rotation.eulerAngles + Vector3.up * dragDelta.x);
+            rotation = rotation * Quaternion.Euler(-Vector3.right * dragDelta.y);
         }
     }
 
@@ -160,38 +160,38 @@ public class camera : MonoBehaviour
         // first.
         if (GameHandler.Instance.menuHandler != null && GameHandler.Instance.menuHandler.Mode == MenuHandler.MenuMode.Build)
         {
-			Vector3 temp_forward = transform.forward;
-            temp_forward.y = 0;
+			Vector3 flatForward = transform.forward;
+            flatForward.y = 0;
             // Looking straight down flattens forward to zero, so up stands in as the horizontal
             // heading.
-            if (temp_forward.magnitude == 0)
-                temp_forward = transform.up;
-            temp_forward.y = 0;
-            temp_forward.Normalize();
+            if (flatForward.magnitude == 0)
+                flatForward = transform.up;
+            flatForward.y = 0;
+            flatForward.Normalize();
             
-            Vector3 temp_right = transform.right;
-            temp_right.y = 0;
-            temp_right.Normalize();
+            Vector3 flatRight = transform.right;
+            flatRight.y = 0;
+            flatRight.Normalize();
 
 
             if (Input.GetKey(KeyCode.A))
             {
-                position = position - temp_right * keyMovingSpeed;
+                position = position - flatRight * keyMovingSpeed;
                 keyMove = true;
             }
             else if (Input.GetKey(KeyCode.D))
             {
-                position = position + temp_right * keyMovingSpeed;
+                position = position + flatRight * keyMovingSpeed;
                 keyMove = true;
             }
             else if (Input.GetKey(KeyCode.W))
             {
-                position = position + temp_forward * keyMovingSpeed;
+                position = position + flatForward * keyMovingSpeed;
                 keyMove = true;
             }
             else if (Input.GetKey(KeyCode.S))
             {
-                position = position - temp_forward * keyMovingSpeed;
+                position = position - flatForward * keyMovingSpeed;
                 keyMove = true;
             }
             else if (Input.GetKey(KeyCode.Q)){
@@ -214,8 +214,8 @@ public class camera : MonoBehaviour
         // it.
         if (Input.GetMouseButton(1) && !keyMove)
         {
-            Vector3 tempPos = (Input.mousePosition - tempMousePos) / 100;
-            position = position - (tempPos.x * transform.right + tempPos.y * transform.up);
+            Vector3 panDelta = (Input.mousePosition - previousMousePos) / 100;
+            position = position - (panDelta.x * transform.right + panDelta.y * transform.up);
         }
 
         if (!Input.GetMouseButton(0))

@@ -34,8 +34,8 @@ public class CameraRotator : MonoBehaviour
     {
         phase %= 2 * Mathf.PI;
         float x = Mathf.Cos(phase) * diameter;
-        float y = Mathf.Sin(phase) * diameter;
+        float z = Mathf.Sin(phase) * diameter;
 
-        return new Vector3(x, transform.position.y, y);
+        return new Vector3(x, transform.position.y, z);
     }
 }

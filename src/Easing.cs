@@ -162,8 +162,8 @@ public static class Easing
         // An even power of a negative number is positive, so the sign has to flip to keep the
         // mirrored half rising. For example, with pow 4 and t = -1, the result is -total/2 * (1 -
         // 2) + start = start + total/2, which matches the value at the midpoint.
-        int tempPow = pow % 2 == 0 ? -1 : 1;
-        return tempPow * totalValue / 2 * (Mathf.Pow(currentTime, pow) + tempPow * 2) + startValue;
+        int sign = pow % 2 == 0 ? -1 : 1;
+        return sign * totalValue / 2 * (Mathf.Pow(currentTime, pow) + sign * 2) + startValue;
     }
 
     /// <summary>
@@ -179,8 +179,8 @@ public static class Easing
             return totalValue / 2 * Mathf.Pow(currentTime, pow) + startValue;
 
         currentTime -= 2;
-        int tempPow = pow % 2 == 0 ? -1 : 1;
-        return tempPow * totalValue / 2 * (Mathf.Pow(currentTime, pow) + tempPow * 2) + startValue;
+        int sign = pow % 2 == 0 ? -1 : 1;
+        return sign * totalValue / 2 * (Mathf.Pow(currentTime, pow) + sign * 2) + startValue;
     }
 
     /// <summary>
@@ -196,8 +196,8 @@ public static class Easing
             return totalValue / 2 * Mathf.Pow(currentTime, pow) + startValue;
 
         currentTime -= 2;
-        int tempPow = pow % 2 == 0 ? -1 : 1;
-        return tempPow * totalValue / 2 * (Mathf.Pow(currentTime, pow) + tempPow * 2) + startValue;
+        int sign = pow % 2 == 0 ? -1 : 1;
+        return sign * totalValue / 2 * (Mathf.Pow(currentTime, pow) + sign * 2) + startValue;
     }
 
     // Vector functions (Vector3)

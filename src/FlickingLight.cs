@@ -9,7 +9,7 @@ public class FlickingLight : MonoBehaviour {
     Material material;
     Color color;
     float intensity;
-    float fii;
+    float phase;
 
 	void Start () {
         // Accessing .material gives this renderer its own material instance, so the emission
@@ -19,13 +19,13 @@ public class FlickingLight : MonoBehaviour {
         intensity = myLight.intensity;
         // The integer overload of Random.Range excludes the upper bound, so the phase is one of 0
         // to 5 radians. This keeps several lights from pulsing in unison.
-        fii = Random.Range(0, 6);
+        phase = Random.Range(0, 6);
     }
 	
 	void Update () {
         // Maps the cosine into 0..1. With the factor 6, one full pulse takes about 1.05 seconds.
-        float cof = (Mathf.Cos(Time.time * 6 + fii) + 1) * 0.5f;
-        myLight.intensity = cof * intensity;
-        material.SetColor("_EmissionColor", color * cof);
+        float pulse = (Mathf.Cos(Time.time * 6 + phase) + 1) * 0.5f;
+        myLight.intensity = pulse * intensity;
+        material.SetColor("_EmissionColor", color * pulse);
     }
 }

@@ -30,14 +30,14 @@ public class FogVolumeOptimizer : MonoBehaviour {
         }
         if (qualityLevel <= 1)
         {
-            VolumetricLightRenderer vRendere = GetComponent<VolumetricLightRenderer>();
-            if (vRendere != null)
+            VolumetricLightRenderer volumetricRenderer = GetComponent<VolumetricLightRenderer>();
+            if (volumetricRenderer != null)
             {
                 // Only at level 0 is the volumetric renderer turned on here. At level 1 its
                 // enabled state is left as it was.
                 if (qualityLevel == 0)
-                    vRendere.enabled = true;
-                vRendere.Resolution = VolumetricLightRenderer.VolumtericResolution.Quarter;
+                    volumetricRenderer.enabled = true;
+                volumetricRenderer.Resolution = VolumetricLightRenderer.VolumtericResolution.Quarter;
             }
         }
 
@@ -49,14 +49,14 @@ public class FogVolumeOptimizer : MonoBehaviour {
     /// garageDirectionalLight is excluded. The Max and Min calls keep any stronger scattering or
     /// finer noise already set on a light.
     /// </summary>
-    public static void CheckLight(bool disableShadows = false, bool highlihgtVolumetricLights=false)
+    public static void CheckLight(bool disableShadows = false, bool highlightVolumetricLights=false)
     {
         var lights = FindObjectsOfType<Light>().Where(l => l.type == LightType.Spot && l.GetComponent<VolumetricLight>() != null && l.tag != "garageDirectionalLight").ToArray();
         foreach (var l in lights)
         {
             if (disableShadows)
                 l.shadows = LightShadows.None;
-            if (highlihgtVolumetricLights)
+            if (highlightVolumetricLights)
             {
                 var vLight = l.GetComponent<VolumetricLight>();
                 vLight.enabled = true;

@@ -74,7 +74,7 @@ public class GameMenuScript : MonoBehaviour {
         NextMission.gameObject.SetActive(false);
         Restart.gameObject.SetActive(true);
 
-        RankInfo.gameObject.SetActive(false);
+        RankInfo.SetActive(false);
 
         
         gameObject.SetActive(true);
@@ -98,7 +98,7 @@ public class GameMenuScript : MonoBehaviour {
         NextMission.gameObject.SetActive(true);
         Restart.gameObject.SetActive(false);
 
-        RankInfo.gameObject.SetActive(true);
+        RankInfo.SetActive(true);
         
         gameObject.SetActive(true);
 
@@ -118,7 +118,7 @@ public class GameMenuScript : MonoBehaviour {
         NextMission.gameObject.SetActive(false);
         Restart.gameObject.SetActive(true);
 
-        RankInfo.gameObject.SetActive(false);
+        RankInfo.SetActive(false);
 
         
         gameObject.SetActive(true);
@@ -149,9 +149,9 @@ public class GameMenuScript : MonoBehaviour {
         
         // Advances the career's current mission; false means no later mission is reachable, so the
         // mission menu opens instead.
-        var res             = UserSession.Instance.Career.NextMission();
+        var hasNextMission  = UserSession.Instance.Career.NextMission();
 
-        if(res) {
+        if(hasNextMission) {
             SceneManager.LoadSceneAsync("careerBuildingScene");
         }
         else {

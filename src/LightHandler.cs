@@ -19,12 +19,12 @@ public class LightHandler : MonoBehaviour {
 	void Update () {
 
         bool outside = false;
-        var c = Garage.transform.position;
+        var garagePos = Garage.transform.position;
         var extents = Garage.bounds.extents;
 
         // Only x and z are tested, so the camera's height never counts as outside. The box is
         // centered on the transform position, not on the bounds center.
-        if (Camera.position.x > (c+extents).x || Camera.position.x < (c-extents).x || Camera.position.z > (c+extents).z || Camera.position.z < (c-extents).z)
+        if (Camera.position.x > (garagePos+extents).x || Camera.position.x < (garagePos-extents).x || Camera.position.z > (garagePos+extents).z || Camera.position.z < (garagePos-extents).z)
             outside = true;
 	    if(outside)
         {

@@ -260,7 +260,7 @@ public class MenuHandler : MonoBehaviour
 
     public void OpenMainMenu()
     {
-        UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("mainMenuScene");
+        SceneManager.LoadSceneAsync("mainMenuScene");
     }
 
     /// <summary>

@@ -71,24 +71,24 @@ public class MissionMenuHandler : MonoBehaviour {
         bool defaultTogSelected = false;
         for(int i = 0; i < UserSession.Instance.Career.Planets.Count; i++)
         {
-            var planet          = Instantiate(PlanetTemplate, PlanetsLayout.transform);
-            var planetImg       = planet.transform.Find("PlanetImage").GetComponent<Image>();
-            var rankImg         = planet.transform.Find("RankImage").GetComponent<Image>();
+            var planetCard      = Instantiate(PlanetTemplate, PlanetsLayout.transform);
+            var planetImg       = planetCard.transform.Find("PlanetImage").GetComponent<Image>();
+            var rankImg         = planetCard.transform.Find("RankImage").GetComponent<Image>();
 
             planetImg.sprite    = UserSession.Instance.Career.Planets[i].Img;
             rankImg.sprite      = UserSession.Instance.Career.Planets[i].RankImg;
 
             // Every toggle on a planet card joins the shared group and gets tagged with the planet
             // index, even toggles beyond the mission count.
-            var toggles         = planet.GetComponentsInChildren<Toggle>();
+            var toggles         = planetCard.GetComponentsInChildren<Toggle>();
 
             foreach(var tog in toggles)
             {
                 tog.group       = MissionGroup;
 
-                var messelect   = tog.GetComponent<MissionSelectorToggle>();
-                messelect.Planet = i;
-                missionSelectors.Add(messelect);
+                var selector    = tog.GetComponent<MissionSelectorToggle>();
+                selector.Planet = i;
+                missionSelectors.Add(selector);
             } 
 
             // Stops at whichever is shorter, the mission list or the toggles in the template.
@@ -142,18 +142,16 @@ public class MissionMenuHandler : MonoBehaviour {
 		playerName.text 	= UserSession.Instance.Name.ToUpper();
 		// Counts passed missions across all planets.
 		missionsCompleted.text = UserSession.Instance.Career.Planets
-                                    .SelectMany(p => p.Missions, (p, m) => new {p, m})
-                                    .Where(a => a.m.Passed)
-                                    .Select(a => a.m)
-                                    .Count()
+                                    .SelectMany(p => p.Missions)
+                                    .Count(m => m.Passed)
                                     .ToString();
 	}
 
-    void CheckSceneInfo(bool call)
+    void CheckSceneInfo(bool isOn)
     {
         // Toggle events fire for both the toggle turned off and the one turned on; only the one
         // turned on triggers a refresh.
-        if(call) {
+        if(isOn) {
             AudioSource.PlayOneShot(ButtonSound);
             StartCoroutine(DoCheckSceneInfo());
         }
@@ -183,7 +181,7 @@ public class MissionMenuHandler : MonoBehaviour {
 
         // Uses the last planet and mission indices even when nothing is selected now; if none was
         // ever selected the indices are -1.
-        var planetModel = Instantiate(
+        Instantiate(
             Resources.Load<GameObject>(UserSession.Instance.Career.Planets[planet].Missions[mission].GroundMesh), 
             PlanetTransform);
     }

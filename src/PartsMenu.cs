@@ -9,7 +9,7 @@ public class PartsMenu : MonoBehaviour
     List<BasePart> selectedParts = null;
     Button _currentBtn;
 
-    KeyCode? _tempKeyCode;
+    KeyCode? _previousKeyCode;
     int _currentAction;
 
     public Image HydraulicsPanel;
@@ -43,7 +43,7 @@ public class PartsMenu : MonoBehaviour
     {
         if (_currentBtn != null)
         {
-            SetTextToBtn(_currentBtn, GetKeyStr(_tempKeyCode));
+            SetTextToBtn(_currentBtn, GetKeyStr(_previousKeyCode));
         }
         _currentBtn = null;
     }
@@ -58,11 +58,11 @@ public class PartsMenu : MonoBehaviour
     /// </summary>
     public void CheckUI()
     {
-        var rotarys = GameHandler.Instance.GetSelectedParts<BaseRotaryPart>();
+        var rotaries = GameHandler.Instance.GetSelectedParts<BaseRotaryPart>();
         var hydraulics = GameHandler.Instance.GetSelectedParts<Hydraulic>();
         var steerings = GameHandler.Instance.GetSelectedParts<Steering>();
 
-        rotaryActive = rotarys.Count > 0;
+        rotaryActive = rotaries.Count > 0;
         hydraulicsActive = hydraulics.Count > 0;
         steeringActive = steerings.Count > 0;
 
@@ -72,14 +72,14 @@ public class PartsMenu : MonoBehaviour
 
         if (rotaryActive)
         {
-            var uKeyCode = GetKeyCodeFromParts(rotarys, 0);
+            var uKeyCode = GetKeyCodeFromParts(rotaries, BaseRotaryPart.ForwardAction);
             SetTextToBtn(TireUpBtn, GetKeyStr(uKeyCode));
 
-            var dKeyCode = GetKeyCodeFromParts(rotarys, 1);
+            var dKeyCode = GetKeyCodeFromParts(rotaries, BaseRotaryPart.BackwardAction);
             SetTextToBtn(TireDownBtn, GetKeyStr(dKeyCode));
 
             // The slider is left unchanged when the parts have different speeds.
-            var initVelocity = GetInitializeVelocityFromRotarys(rotarys.Cast<BaseRotaryPart>());
+            var initVelocity = GetInitializeVelocityFromRotaries(rotaries.Cast<BaseRotaryPart>());
             RotatyVelocitySliderTitle.text = string.Format("max velocity ({0} rpm):", initVelocity.HasValue ? string.Format("{0:0}", initVelocity.Value) : "-");
             if (initVelocity.HasValue)
             {
@@ -94,11 +94,11 @@ public class PartsMenu : MonoBehaviour
 
         if (steeringActive)
         {
-            var uKeyCode = GetKeyCodeFromParts(steerings, 0);
-            SetTextToBtn(SteerLeftBtn, GetKeyStr(uKeyCode));
+            var leftKeyCode = GetKeyCodeFromParts(steerings, Steering.LeftAction);
+            SetTextToBtn(SteerLeftBtn, GetKeyStr(leftKeyCode));
 
-            var dKeyCode = GetKeyCodeFromParts(steerings, 1);
-            SetTextToBtn(SteerRightBtn, GetKeyStr(dKeyCode));
+            var rightKeyCode = GetKeyCodeFromParts(steerings, Steering.RightAction);
+            SetTextToBtn(SteerRightBtn, GetKeyStr(rightKeyCode));
         }
         else
         {
@@ -108,10 +108,10 @@ public class PartsMenu : MonoBehaviour
 
         if (hydraulicsActive)
         {
-            var uKeyCode = GetKeyCodeFromParts(hydraulics, 0);
+            var uKeyCode = GetKeyCodeFromParts(hydraulics, Hydraulic.ExtendAction);
             SetTextToBtn(HydraulicUpBtn, GetKeyStr(uKeyCode));
 
-            var dKeyCode = GetKeyCodeFromParts(hydraulics, 1);
+            var dKeyCode = GetKeyCodeFromParts(hydraulics, Hydraulic.ShortenAction);
             SetTextToBtn(HydraulicDownBtn, GetKeyStr(dKeyCode));
 
             var initLength = GetInitializeLengthFromHydraulics(hydraulics.Cast<Hydraulic>());
@@ -148,10 +148,10 @@ public class PartsMenu : MonoBehaviour
         return value;
     }
 
-    private float? GetInitializeVelocityFromRotarys(IEnumerable<BaseRotaryPart> rotarys)
+    private float? GetInitializeVelocityFromRotaries(IEnumerable<BaseRotaryPart> rotaries)
     {
-        float? value = rotarys.ElementAt(0).Speed;
-        foreach (var rotary in rotarys)
+        float? value = rotaries.ElementAt(0).Speed;
+        foreach (var rotary in rotaries)
         {
             if (rotary.Speed != value)
             {
@@ -234,17 +234,17 @@ public class PartsMenu : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        var keyActive = GetActiveKey();
+        var pressedKey = GetActiveKey();
         // A key is bound only after a button was picked and a part group chosen; both are cleared
         // after binding so one press binds once.
-        if (keyActive != null && _currentBtn != null && selectedParts != null)
+        if (pressedKey != null && _currentBtn != null && selectedParts != null)
         {
-            SetTextToBtn(_currentBtn, GetKeyStr(keyActive.Value));
+            SetTextToBtn(_currentBtn, GetKeyStr(pressedKey.Value));
 
             _currentBtn = null;
             foreach (var part in selectedParts)
             {
-                part.SetKey(_currentAction, keyActive.Value);
+                part.SetKey(_currentAction, pressedKey.Value);
             }
             selectedParts = null;
         }
@@ -280,12 +280,12 @@ public class PartsMenu : MonoBehaviour
     public void ExtendHydraulics()
     {
         selectedParts = GameHandler.Instance.GetSelectedParts<Hydraulic>();
-        _currentAction = 0;
+        _currentAction = Hydraulic.ExtendAction;
     }
     public void ShortenHydraulics()
     {
         selectedParts = GameHandler.Instance.GetSelectedParts<Hydraulic>();
-        _currentAction = 1;
+        _currentAction = Hydraulic.ShortenAction;
     }
 
     public void HydraulicInitializeLengthChanged(float value)
@@ -304,9 +304,9 @@ public class PartsMenu : MonoBehaviour
 
     public void RotaryVelocityChanged(float value)
     {
-        var rotarys = GameHandler.Instance.GetSelectedParts<BaseRotaryPart>();
+        var rotaries = GameHandler.Instance.GetSelectedParts<BaseRotaryPart>();
 
-        foreach (BaseRotaryPart item in rotarys)
+        foreach (BaseRotaryPart item in rotaries)
         {
             item.Speed = value;            
         }
@@ -317,33 +317,33 @@ public class PartsMenu : MonoBehaviour
     public void ForwardTire()
     {
         selectedParts = GameHandler.Instance.GetSelectedParts<BaseRotaryPart>();
-        _currentAction = 0;
+        _currentAction = BaseRotaryPart.ForwardAction;
     }
 
     public void BackwardTire()
     {
         selectedParts = GameHandler.Instance.GetSelectedParts<BaseRotaryPart>();
-        _currentAction = 1;
+        _currentAction = BaseRotaryPart.BackwardAction;
     }
 
     public void SteerLeft()
     {
         selectedParts = GameHandler.Instance.GetSelectedParts<Steering>();
-        _currentAction = 0;
+        _currentAction = Steering.LeftAction;
 
     }
 
     public void SteerRight()
     {
         selectedParts = GameHandler.Instance.GetSelectedParts<Steering>();
-        _currentAction = 1;
+        _currentAction = Steering.RightAction;
     }
 
     public void SelectKey(Button btn)
     {
         if (_currentBtn != null)
         {
-            SetTextToBtn(_currentBtn, GetKeyStr(_tempKeyCode));
+            SetTextToBtn(_currentBtn, GetKeyStr(_previousKeyCode));
 
         }
 
@@ -365,7 +365,7 @@ public class PartsMenu : MonoBehaviour
             SetTextToBtn(btn, ""); //Clear
 
             // Remembered so OnBack can restore the key shown before, "-" when the parts disagree.
-            _tempKeyCode = GetKeyCodeFromParts(selectedParts, _currentAction);
+            _previousKeyCode = GetKeyCodeFromParts(selectedParts, _currentAction);
         }
     }
 }

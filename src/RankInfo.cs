@@ -36,7 +36,7 @@ public class RankInfo : MonoBehaviour {
 	float GetProgress()
 	{
 		// Four passes fill the bar; for example two passes give 0.5, a 160-unit mask.
-		return Mathf.Clamp01(missionsCompletedInPlanet / 4f);
+		return Mathf.Clamp01(missionsCompletedInPlanet / (float)CareerDataModel.MissionsToPassEveryLevel);
 	}
 
 	IEnumerator Animate(float progress) 
@@ -46,8 +46,6 @@ public class RankInfo : MonoBehaviour {
 		// Uses unscaled time so the bar still animates while the end screen has time frozen.
 		for(float t = 0.0f; t < seconds; t += Time.unscaledDeltaTime)
 		{
-			// Assumes the third argument is the end value; if the easing takes a change instead,
-			// the target is off whenever the start is nonzero.
 			var p = Easing.CubicEaseInOut(t, currentProgress, progress, seconds);
 			(Mask.transform as RectTransform).sizeDelta = new Vector2(p * 320, 15);
 			yield return null;

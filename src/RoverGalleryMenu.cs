@@ -88,7 +88,7 @@ public class RoverGalleryMenu : MonoBehaviour {
             var item = newItem.GetComponent<RoverGalleryItem>();
             // Each rebuild destroys the old tiles, so handlers are not added twice to the same
             // item.
-            item.OnRemove += ItemScript_OnRemove;
+            item.OnRemove += Item_OnRemove;
             item.RoverName = name;
             RawImage image = newItem.GetComponentInChildren<RawImage>(true);
             image.texture = LoadRoverImage(name);
@@ -96,7 +96,7 @@ public class RoverGalleryMenu : MonoBehaviour {
         GridLayout.transform.Find("SaveNew").SetAsLastSibling();
     }
 
-    private void ItemScript_OnRemove(object sender, RoverGalleryItem.StringEventArg e) {
+    private void Item_OnRemove(object sender, RoverGalleryItem.StringEventArg e) {
         StorageModel.RemoveGalleryRover(UserSession.Instance.Name, e.Name);
         CreateItems();
     }

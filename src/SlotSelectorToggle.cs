@@ -26,7 +26,7 @@ public class SlotSelectorToggle: MonoBehaviour {
 	/// Expects a child called "Background" with an Image.
 	/// </summary>
 	public void SetColor(Color color) {
-		var sprite = toggle.transform.Find("Background").GetComponent<Image>();
-		sprite.color = color;
+		var background = toggle.transform.Find("Background").GetComponent<Image>();
+		background.color = color;
 	}
 }

@@ -8,8 +8,8 @@ public class SteamTest : MonoBehaviour
         // Calling Steam before the manager has initialized would fail, so the name is only read
         // after a successful start.
         if (SteamManager.Initialized) {
-            string name = Steamworks.SteamFriends.GetPersonaName();
-            Debug.Log(name);
+            string personaName = Steamworks.SteamFriends.GetPersonaName();
+            Debug.Log(personaName);
         }
     }
 }

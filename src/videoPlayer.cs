@@ -31,7 +31,7 @@ public class videoPlayer : MonoBehaviour
         if (!editingSlider) {
             // Slider shows progress as a 0–1 fraction of frames. It is not updated while the user
             // drags, so the drag isn't overwritten.
-            VideoSlider.value = (float)Player.frame / (float)Player.frameCount;
+            VideoSlider.value = (float)Player.frame / Player.frameCount;
         }
 	}
 
@@ -72,7 +72,7 @@ public class videoPlayer : MonoBehaviour
     IEnumerator EndEdit() {
         // The fraction is mapped back to a frame index. At 0.5 of 300 frames, it seeks to frame
         // 150.
-        Player.frame = (long)(int)((float)Player.frameCount * VideoSlider.value);
+        Player.frame = (int)(Player.frameCount * VideoSlider.value);
         // The slider stays locked for half a real-time second after seeking. This lets the new
         // frame arrive before Update resumes driving it; it is also unaffected by timeScale.
         yield return new WaitForSecondsRealtime(0.5f);
