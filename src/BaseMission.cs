@@ -27,10 +27,10 @@ public abstract class BaseMission : MonoBehaviour
 
     public void Init()
     {
-        var qSetting = QualitySettings.GetQualityLevel();
+        var qualityLevel = QualitySettings.GetQualityLevel();
 
         // Quality level 0 is the lowest preset and gets the reduced fog lighting.
-        if (qSetting == 0)
+        if (qualityLevel == 0)
         {
             FogVolumeOptimizer.CheckLight(false, true);
         }
@@ -128,11 +128,11 @@ public abstract class BaseMission : MonoBehaviour
         _checkingSuccess = true;
         var success = true;
         var achievements = 0;
-        var onCheckReady = false;
+        var checkReady = false;
         // The loop yields every iteration, so even a single-pass check ends one frame later.
-        for (var n = 0; !onCheckReady; n++)
+        for (var iteration = 0; !checkReady; iteration++)
         {
-            OnCheckSuccess(n, ref success, out onCheckReady, ref achievements);
+            OnCheckSuccess(iteration, ref success, out checkReady, ref achievements);
             yield return null;
         }
 

@@ -262,7 +262,7 @@ public class CareerBuilding : GameHandler
     /// </summary>
     private void CreateRoverWorldLists(bool teleport)
     {
-        var addedBaseGrids = new HashSet<BasePart>();
+        var addedParts = new HashSet<BasePart>();
         garageRoversList = new List<BasePart>();
         missionRoversList = new List<BasePart>();
         var centrals = RoverBuilder.RoversRoot.GetComponentsInChildren<CentralUnit>(true);
@@ -277,15 +277,15 @@ public class CareerBuilding : GameHandler
             foreach (var part in parts)
             {
                 SetPartWorld(part, garageRoversList, missionRoversList, isInBounds);
-                addedBaseGrids.Add(part);
+                addedParts.Add(part);
             }
         }
 
         // Parts not connected to any central unit
-        var baseGrids = RoverBuilder.RoversRoot.GetComponentsInChildren<BasePart>(true);
-        foreach (var part in baseGrids)
+        var allParts = RoverBuilder.RoversRoot.GetComponentsInChildren<BasePart>(true);
+        foreach (var part in allParts)
         {
-            if (!addedBaseGrids.Contains(part))
+            if (!addedParts.Contains(part))
             {
                 var isInBounds = teleportBounds.Contains(part.transform.position) && teleport;
                 SetPartWorld(part, garageRoversList, missionRoversList, isInBounds);
@@ -293,7 +293,7 @@ public class CareerBuilding : GameHandler
         }
     }
 
-    private void SetPartWorld(BasePart part, List<BasePart> garageList, List<BasePart> missionList, bool teleporting)  // teleporting = teleport + inside teleport bounds
+    private void SetPartWorld(BasePart part, List<BasePart> garageParts, List<BasePart> missionParts, bool teleporting)  // teleporting = teleport + inside teleport bounds
     {
         // A part goes to the garage list when it stays in the garage or comes back to it; every
         // other part goes to the mission.
@@ -302,26 +302,26 @@ public class CareerBuilding : GameHandler
             (!IsInGarage && !teleporting && !part.IsActive) || // Teleport back because player is outside rover
             (IsInGarage && teleporting && !part.IsActive)) // Stay in mission because of something else but player
         {
-            garageList.Add(part);
+            garageParts.Add(part);
         }
         else
         {
-            missionList.Add(part);
+            missionParts.Add(part);
         }
     }
 
     private void RemoveRovers(bool removeInsideTeleport)
     {
-        var rovers = FindObjectsOfType<BasePart>();
-        foreach (var rover in rovers)
+        var parts = FindObjectsOfType<BasePart>();
+        foreach (var part in parts)
         {
-            if (teleportBounds.Contains(rover.transform.position) == removeInsideTeleport)
+            if (teleportBounds.Contains(part.transform.position) == removeInsideTeleport)
             {
-                rover.OnDeletedByUser();
-                Destroy(rover.gameObject);
+                part.OnDeletedByUser();
+                Destroy(part.gameObject);
             }
         }
-        roverBuilder.CheckJoints(0, null);
+        roverBuilder.CheckJoints();
     }
 
     public void SetMissionEnabled(bool value)

@@ -26,15 +26,15 @@ public class CareerDataModel
         {
             for(int i = 0; i < Planets.Count; i++) 
             {
-                int missions = 0;
+                int passedMissions = 0;
                 for(int j = 0; j < Planets[i].Missions.Count; j++)
                 {
                     if(Planets[i].Missions[j].Passed) {
-                        missions++;
+                        passedMissions++;
                     }
                 }
 
-                if(missions < MissionsToPassEveryLevel) {
+                if(passedMissions < MissionsToPassEveryLevel) {
                     return i;
                 }
             }
@@ -52,13 +52,13 @@ public class CareerDataModel
         CareerDataModel result          = new CareerDataModel();
         result.Planets                  = new List<Planet>();
         
-        foreach(Planet.PlanetTypes planet in Enum.GetValues(typeof(Planet.PlanetTypes)))
+        foreach(Planet.PlanetTypes planetType in Enum.GetValues(typeof(Planet.PlanetTypes)))
         {
-            var planetInst              = new Planet(planet);
+            var planet                  = new Planet(planetType);
             // A planet missing from the save starts with every mission unpassed.
-            var serializablePlanet      = serializable != null ? serializable.Planets.FirstOrDefault(s => s.Planet == (int)planet) : null;
-            planetInst.GenerateMissionDatas(serializablePlanet);
-            result.Planets.Add(planetInst);
+            var serializablePlanet      = serializable != null ? serializable.Planets.FirstOrDefault(s => s.Planet == (int)planetType) : null;
+            planet.GenerateMissionDatas(serializablePlanet);
+            result.Planets.Add(planet);
         }
 
         return result;
@@ -81,7 +81,7 @@ public class CareerDataModel
     {
         // Steps to the next mission on the same planet; after mission 7 it moves to mission 0 of
         // the next planet, but only once this planet is cleared.
-        if(CurrentMission.MissionNumber < 7) {
+        if(CurrentMission.MissionNumber < Planet.MissionsPerPlanet - 1) {
             CurrentMission = Planets[(int)CurrentMission.Planet].Missions[CurrentMission.MissionNumber + 1];
             return true;
         } else if((int)CurrentMission.Planet < Planets.Count - 1 && Level > (int)CurrentMission.Planet) {

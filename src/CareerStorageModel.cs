@@ -40,8 +40,7 @@ public static class CareerStorageModel
             if (!string.IsNullOrEmpty(encodedPlayers) && encodedPlayers != "{}")
             {
                 var players = JsonUtility.FromJson<SerializablePlayers>(encodedPlayers);
-                var playerArray = players.Names;
-                var playerList = playerArray.ToList();
+                var playerList = players.Names.ToList();
                 if (playerList.Contains(name))
                 {
                     return false; //in case of player is a unique
@@ -51,7 +50,7 @@ public static class CareerStorageModel
                 PlayerPrefs.SetString(_playersKey, JsonUtility.ToJson(new SerializablePlayers(playerList.ToArray())));
 
                 //add new player's tutorial rover to storage
-                var tutorialRoverRef = string.Format("planet{0}_mission{1}_slot{2}", 
+                var tutorialRoverRef = string.Format(GameHandler.RoverIdStringFormat, 
                     Planet.PlanetTypes.Mars,
                     0,
                     0);
@@ -66,8 +65,7 @@ public static class CareerStorageModel
 
         // Reached when no list exists, or it is empty or "{}". This writes an empty list, then
         // adds the name as above, with its tutorial rover.
-        var playerTmpArray = new string[0];
-        PlayerPrefs.SetString(_playersKey, JsonUtility.ToJson(new SerializablePlayers(playerTmpArray)));
+        PlayerPrefs.SetString(_playersKey, JsonUtility.ToJson(new SerializablePlayers(new string[0])));
 
         return CreatePlayer(name);
     }
@@ -84,8 +82,7 @@ public static class CareerStorageModel
             if (!string.IsNullOrEmpty(encodedPlayers) && encodedPlayers != "{}")
             {
                 var players = JsonUtility.FromJson<SerializablePlayers>(encodedPlayers);
-                var playerArray = players.Names;
-                var playerList = playerArray.ToList();
+                var playerList = players.Names.ToList();
                 if (playerList.Contains(name))
                 {
                     playerList.Remove(name);
@@ -107,13 +104,13 @@ public static class CareerStorageModel
     public static void SaveUserCareer(CareerDataModel career, string userName)
     {
         string playerCareerKey = string.Format(_playerCareerFormat, userName);
-        var serializableCareer = JsonUtility.ToJson(career.ToSerializable());
+        var careerJson = JsonUtility.ToJson(career.ToSerializable());
         // Output of three characters or fewer, such as "{}", is not written, so a stored career is
         // kept.
-        if (!string.IsNullOrEmpty(serializableCareer) && serializableCareer.Length > 3)
+        if (!string.IsNullOrEmpty(careerJson) && careerJson.Length > 3)
         {
             PlayerPrefs.SetString(playerCareerKey,
-                serializableCareer);
+                careerJson);
         }
     }
 

@@ -99,25 +99,25 @@ public abstract class GameHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Despite the name, this sets both flags. The area is not free when it holds parts of another
+    /// Sets both flags. The area is not free when it holds parts of another
     /// rover that is not broken, and the flags are false and true when there is no current rover.
     /// </summary>
-    private void IsCurrentRoverInBuildArea()
+    private void UpdateBuildingAreaFlags()
     {
         var inBuildingArea = false;
         var isBuildingAreaFree = true;
         if (CurrentRover != null)
         {
-            var carConnections = CurrentRover.FindConnections();
-            var parts = Physics.OverlapBox(this.roverBuilder.BuildingBounds.center, this.roverBuilder.BuildingBounds.extents, Quaternion.identity);
-            foreach (var part in parts)
+            var roverParts = CurrentRover.FindConnections();
+            var colliders = Physics.OverlapBox(this.roverBuilder.BuildingBounds.center, this.roverBuilder.BuildingBounds.extents, Quaternion.identity);
+            foreach (var hit in colliders)
             {
-                var connection = part.GetComponentInParent<BasePart>();
-                if (connection != null && connection.IsActive)
+                var part = hit.GetComponentInParent<BasePart>();
+                if (part != null && part.IsActive)
                 {
-                    if (carConnections.Contains(connection))
+                    if (roverParts.Contains(part))
                         inBuildingArea = true;
-                    else if (GetRoverByConnectionId(connection.ConnectedCU) != null)
+                    else if (GetRoverByConnectionId(part.ConnectedCU) != null)
                         isBuildingAreaFree = false;
                 }
             }
@@ -161,8 +161,8 @@ public abstract class GameHandler : MonoBehaviour
     {
         if (Input.GetMouseButtonUp(0) && Mode == GameMode.Driving)
         {
-            Vector3 angle = Vector3.zero;
-            var car = ObjectFinder.GetObject<CentralUnit>(Input.mousePosition, ref angle);
+            Vector3 hitPoint = Vector3.zero;
+            var car = ObjectFinder.GetObject<CentralUnit>(Input.mousePosition, ref hitPoint);
             if (car != null)
             {
                 car.ConnectParts();
@@ -179,7 +179,7 @@ public abstract class GameHandler : MonoBehaviour
             // The limit 3 matches the three rover slots per mission.
             for (int i = 0; i < 3; i++)
             {
-                if (!Rovers.ContainsKey(i) || Rovers[i] == null || Rovers[i].Broken == false)
+                if (!Rovers.ContainsKey(i) || Rovers[i] == null || !Rovers[i].Broken)
                 {
                     SetSlot(i);
                     thereIsHealthy = true;
@@ -190,7 +190,7 @@ public abstract class GameHandler : MonoBehaviour
             this.HasRoversAvailable = thereIsHealthy;
         }
 
-        IsCurrentRoverInBuildArea();
+        UpdateBuildingAreaFlags();
     }
 
     public virtual void Drive()
@@ -203,12 +203,12 @@ public abstract class GameHandler : MonoBehaviour
             builderHandler.gameObject.SetActive(false);
         }
         // Only active parts are released from kinematic, so inactive parts stay frozen.
-        var joints = FindObjectsOfType<Rigidbody>();
-        foreach (var joint in joints)
+        var bodies = FindObjectsOfType<Rigidbody>();
+        foreach (var body in bodies)
         {
-            var part = joint.gameObject.GetComponent<BasePart>();
+            var part = body.gameObject.GetComponent<BasePart>();
             if (part != null && part.IsActive)
-                joint.isKinematic = false;
+                body.isKinematic = false;
         }
         // CurrentRover must not be null here. SetSlot only calls this when a rover exists.
         CurrentRover.ConnectParts(parts =>
@@ -239,14 +239,14 @@ public abstract class GameHandler : MonoBehaviour
     {
         // High drag for the first two seconds of driving damps the jolt when the parts are
         // connected. Bodies destroyed in the meantime are skipped when the drag is reset.
-        var bodys = FindObjectsOfType<Rigidbody>();
-        foreach (var r in bodys)
+        var bodies = FindObjectsOfType<Rigidbody>();
+        foreach (var r in bodies)
         {
             r.drag = 5;
         }
 
         yield return new WaitForSeconds(2);
-        foreach (var r in bodys)
+        foreach (var r in bodies)
         {
             if (r != null)
             {
@@ -278,8 +278,7 @@ public abstract class GameHandler : MonoBehaviour
     /// </summary>
     public List<BasePart> GetSelectedParts<T>() where T : BasePart
     {
-        var scenePanels = CurrentRover.FindConnections().Where(p => p.IsSelected && p is T).ToList();
-        return scenePanels;
+        return CurrentRover.FindConnections().Where(p => p.IsSelected && p is T).ToList();
     }
 
     public enum GameMode

@@ -7,7 +7,7 @@ using UnityEngine;
 using System.Linq;
 
 public class MainMenu : MonoBehaviour {
-    private Animator menuHandler;
+    private Animator menuAnimator;
     public VerticalLayoutGroup usersContainer;
     public GameObject userTemplate;
     public GameObject RemovePlayerQuery;
@@ -16,7 +16,7 @@ public class MainMenu : MonoBehaviour {
 
     void Awake()
     {
-        menuHandler = GetComponent<Animator>();
+        menuAnimator = GetComponent<Animator>();
         MenuMusic.Instance.Play();
         // Caps the frame rate at 80 for the rest of the session, not only in the menu.
         Application.targetFrameRate = 80;
@@ -24,12 +24,12 @@ public class MainMenu : MonoBehaviour {
 
     public void OpenSandbox()
     {
-        menuHandler.SetTrigger("Start");
+        menuAnimator.SetTrigger("Start");
         SceneManager.LoadSceneAsync("sandbox");
         // A single shared player is used for the sandbox. If creating it returns false, the
         // existing one is selected instead.
-        if(!UserSession.Instance.CreatePlayer("rover_builder_player_sandbox"))
-            UserSession.Instance.SelectPlayer("rover_builder_player_sandbox");
+        if(!UserSession.Instance.CreatePlayer(Sandbox._playerName))
+            UserSession.Instance.SelectPlayer(Sandbox._playerName);
         // Clearing the mission marks the session as sandbox before the scene loads.
         UserSession.Instance.Career.CurrentMission = null;
     }
@@ -84,12 +84,12 @@ public class MainMenu : MonoBehaviour {
                 // scale so the row is not distorted by the parent.
                 selector.GetComponent<RectTransform>().anchoredPosition3D = new Vector3(selector.transform.position.x, selector.transform.position.y, 0);
                 selector.transform.localScale = new Vector3(1,1,1);
-                var txt = selector.transform.Find("Name").GetComponent<TextMeshProUGUI>();
-                var indexPanel = selector.GetComponentInChildren<PlayerSelector>();
-                indexPanel.PlayerName = player;
-                selectors.Add(indexPanel);
-                indexPanel.OnRemoved += PlayerRemoved;
-                txt.SetText(player);
+                var nameText = selector.transform.Find("Name").GetComponent<TextMeshProUGUI>();
+                var playerSelector = selector.GetComponentInChildren<PlayerSelector>();
+                playerSelector.PlayerName = player;
+                selectors.Add(playerSelector);
+                playerSelector.OnRemoved += PlayerRemoved;
+                nameText.SetText(player);
                 var toggle = selector.GetComponentInChildren<Toggle>();
                 // Putting all rows in one toggle group keeps at most one player selected, and
                 // LoadCareer relies on that.
@@ -100,9 +100,9 @@ public class MainMenu : MonoBehaviour {
 
     private void PlayerRemoved(object sender, EventArgs args)
     {
-        var obj = sender as PlayerSelector;
+        var selector = sender as PlayerSelector;
         // Removal is only deferred here. It happens after the user confirms in RemovePlayer.
-        playerToRemove = obj.PlayerName;
+        playerToRemove = selector.PlayerName;
         RemovePlayerQuery.SetActive(true);
     }
 

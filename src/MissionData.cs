@@ -14,44 +14,44 @@ public class MissionData
 
     public Planet.PlanetTypes Planet;
 
-    public static string GetMissionDescription(Planet.PlanetTypes planet, int missionnum)
+    public static string GetMissionDescription(Planet.PlanetTypes planet, int missionNumber)
     {
         switch(planet)
         {
         case global::Planet.PlanetTypes.Mars:
-            if(missionnum == 0)
+            if(missionNumber == 0)
                 return "Travel to the red telepad";
-            else if(missionnum == 1)
+            else if(missionNumber == 1)
                 return "Travel to the red telepad";
-            else if(missionnum == 2)
+            else if(missionNumber == 2)
                 return "Travel to the red telepad";
-            else if(missionnum == 3)
+            else if(missionNumber == 3)
                 return "Travel to the red telepad";
-            else if(missionnum == 4)
+            else if(missionNumber == 4)
                 return "Collect all the supply boxes to the telepad";
-            else if(missionnum == 5)
+            else if(missionNumber == 5)
                 return "Collect all the supply boxes to the telepad";
-            else if(missionnum == 6)
+            else if(missionNumber == 6)
                 return "Travel to the red telepad";
-            else if(missionnum == 7)
+            else if(missionNumber == 7)
                 return "Collect all supply boxes";
             return null;
         case global::Planet.PlanetTypes.Titan:
-            if(missionnum == 0)
+            if(missionNumber == 0)
                 return "Travel to the red telepad";
-            else if(missionnum == 1)
+            else if(missionNumber == 1)
                 return "Collect all the supply boxes to the telepad";
-            else if(missionnum == 2)
+            else if(missionNumber == 2)
                 return "Collect all the supply boxes to the telepad";
-            else if(missionnum == 3)
+            else if(missionNumber == 3)
                 return "Collect all the supply boxes to the telepad";
-            else if(missionnum == 4)
+            else if(missionNumber == 4)
                 return "Travel to the red telepad";
-            else if(missionnum == 5)
+            else if(missionNumber == 5)
                 return "Travel to the red telepad";
-            else if(missionnum == 6)
+            else if(missionNumber == 6)
                 return "Travel to the red telepad";
-            else if(missionnum == 7)
+            else if(missionNumber == 7)
                 return "Travel to the red telepad";
             return null;
         default:
@@ -59,12 +59,11 @@ public class MissionData
         }
     }
 
-    public static string GetGroundMeshName(Planet.PlanetTypes planet, int missionnum)
+    public static string GetGroundMeshName(Planet.PlanetTypes planet, int missionNumber)
     {
         // For example, Titan mission 3 gives "prefabs/MissionControlLevels/Titan/Mission3", loaded
         // through Resources by the menu.
-        string groundmesh = "prefabs/MissionControlLevels/" + planet.ToString() + "/Mission" + missionnum;
-        return groundmesh;
+        return "prefabs/MissionControlLevels/" + planet.ToString() + "/Mission" + missionNumber;
     }
 
     /// <summary>

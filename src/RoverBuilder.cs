@@ -107,7 +107,7 @@ public class RoverBuilder : MonoBehaviour {
 	/// </summary>
 	public void CreateNewRover(string name, Action callback) {
 		StorageModel.AddRoverName(UserSession.Instance.Name, name);
-		var current = SetCentralUnit();
+		SetCentralUnit();
 		SaveAsync(name, 0.2f);
 		callback?.Invoke();
 	}
@@ -188,11 +188,11 @@ public class RoverBuilder : MonoBehaviour {
 	/// joints left without a body.
 	/// </summary>
 	public void RemoveRoversNearBy(params BasePart[] whiteList) {
-        var all = FindObjectsOfType<BasePart>();
-        foreach (var rover in all) {
-            if(BuildingBounds.Contains(rover.transform.position) && rover.IsActive && (whiteList == null || !whiteList.Contains(rover))) {
-                rover.OnDeletedByUser();
-                Destroy(rover.gameObject);
+        var parts = FindObjectsOfType<BasePart>();
+        foreach (var part in parts) {
+            if(BuildingBounds.Contains(part.transform.position) && part.IsActive && (whiteList == null || !whiteList.Contains(part))) {
+                part.OnDeletedByUser();
+                Destroy(part.gameObject);
             }
         }
         CheckJoints();

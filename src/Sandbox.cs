@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class Sandbox : GameHandler
 {
-    public const string _payerName = "rover_builder_player_sandbox";
+    public const string _playerName = "rover_builder_player_sandbox";
     /// <summary>
     /// For example, slot 2 gives "sandboxRover_2".
     /// </summary>
@@ -15,10 +15,10 @@ public class Sandbox : GameHandler
 	// Use this for initialization
 	void Start () {
         Init();
-        var audiosrc = GameObject.Find("MenuMusic");
-        if(audiosrc != null)
+        var menuMusic = GameObject.Find("MenuMusic");
+        if(menuMusic != null)
         {
-            var source = audiosrc.GetComponent<AudioSource>();
+            var source = menuMusic.GetComponent<AudioSource>();
             StartCoroutine(ChangeVolume(source));
         }
 	}

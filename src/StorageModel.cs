@@ -218,8 +218,7 @@ public static class StorageModel
             steerings,
             rotors);
 
-        var roverJson = JsonUtility.ToJson(rover);
-        return roverJson;
+        return JsonUtility.ToJson(rover);
     }
 
     /// <summary>
@@ -266,13 +265,13 @@ public static class StorageModel
     /// Any exception from serialising or storing the image is turned into false, so callers must
     /// check the result.
     /// </summary>
-    public static bool SaveRoverImageToGallery(string player, string filename, string data, int w, int h)
+    public static bool SaveRoverImageToGallery(string player, string filename, string data, int width, int height)
     {
         try
         {
             var serializableImage = new SerializableImage();
-            serializableImage.Width = w;
-            serializableImage.Height = h;
+            serializableImage.Width = width;
+            serializableImage.Height = height;
             serializableImage.Data = data;
             PlayerPrefs.SetString(
                 string.Format(_galleryImageKeyFormat, player, filename),
@@ -373,13 +372,13 @@ public static class StorageModel
             {
                 // The same waits run whether or not the save has a central unit, so the later
                 // parts always see a settled structure.
-                var cu = builder.SetCentralUnit(rover.CentralUnit);
+                builder.SetCentralUnit(rover.CentralUnit);
                 yield return new WaitForEndOfFrame();
                 yield return new WaitForFixedUpdate();
             }
             else
             {
-                var cu = builder.SetCentralUnit(null);
+                builder.SetCentralUnit(null);
                 yield return new WaitForEndOfFrame();
                 yield return new WaitForFixedUpdate();
             }

@@ -72,7 +72,7 @@ public class MenuTests : GameTest
     [Fact]
     public void Sandbox()
     {
-        const string player = global::Sandbox._payerName;
+        const string player = global::Sandbox._playerName;
         StorageModel.AddRoverName(player, "sandboxRover_0");
         StorageModel.SaveRover(player, "sandboxRover_0", PreFilledRovers.rover1);
         UserSession.Instance.SelectPlayer("Ann");
